@@ -1,0 +1,3 @@
+#pragma warning disable CS1591
+
+namespace BleHid.Localization;
