@@ -12,6 +12,7 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using BleHid.Core;
+using MouseButtons = BleHid.Core.MouseButtons;
 
 namespace PhoneControl;
 

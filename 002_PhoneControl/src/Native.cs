@@ -1,0 +1,182 @@
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace PhoneControl;
+
+/// <summary>
+/// The Windows calls the program makes. Where Windows is not underneath (Mono on Linux), each call
+/// is answered by Windows Forms itself, or by the X server for other programs' windows (NativeX11).
+/// </summary>
+static class Native
+{
+    static readonly bool OnWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct RECT { public int Left, Top, Right, Bottom; }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct POINT { public int X, Y; }
+
+    public delegate bool EnumWindowsProc(nint window, nint parameter);
+
+    public static nint GetForegroundWindow() => OnWindows ? W.GetForegroundWindow() : Form.ActiveForm?.Handle ?? 0;
+
+    public static bool SetForegroundWindow(nint window)
+    {
+        if (OnWindows) return W.SetForegroundWindow(window);
+        if (Control.FromHandle(window) is not Form form) return false;
+        form.Activate();
+        return true;
+    }
+
+    public static bool ShowWindow(nint window, int command)
+    {
+        if (OnWindows) return W.ShowWindow(window, command);
+        if (Control.FromHandle(window) is Form form && command == 9) form.WindowState = FormWindowState.Normal;
+        return true;
+    }
+
+    public static bool IsWindowArranged(nint window) => OnWindows && W.IsWindowArranged(window);
+
+    public static bool AllowSetForegroundWindow(int processId) => OnWindows && W.AllowSetForegroundWindow(processId);
+
+    public static int MessageBoxW(nint owner, string text, string caption, uint type) =>
+        OnWindows ? W.MessageBoxW(owner, text, caption, type) : (int)MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+
+    public static uint timeBeginPeriod(uint milliseconds) => OnWindows ? W.timeBeginPeriod(milliseconds) : 0;
+    public static uint timeEndPeriod(uint milliseconds) => OnWindows ? W.timeEndPeriod(milliseconds) : 0;
+
+    /// <summary>Returns non-zero (failure) off Windows: there is no desktop window manager to ask.</summary>
+    public static int DwmGetWindowAttribute(nint window, int attribute, out RECT value, int size)
+    {
+        value = default;
+        return OnWindows ? W.DwmGetWindowAttribute(window, attribute, out value, size) : -1;
+    }
+
+    public static int DwmSetWindowAttribute(nint window, int attribute, ref int value, int size) =>
+        OnWindows ? W.DwmSetWindowAttribute(window, attribute, ref value, size) : -1;
+
+    public static int SetWindowTheme(nint window, string appName, string? idList) =>
+        OnWindows ? W.SetWindowTheme(window, appName, idList) : -1;
+
+    public static nint SetCursor(nint cursor) => OnWindows ? W.SetCursor(cursor) : 0;
+
+    public static bool SetCursorPos(int x, int y)
+    {
+        if (OnWindows) return W.SetCursorPos(x, y);
+        Cursor.Position = new Point(x, y);
+        return true;
+    }
+
+    public static bool ClipCursor(ref RECT rect)
+    {
+        if (OnWindows) return W.ClipCursor(ref rect);
+        Cursor.Clip = Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom);
+        return true;
+    }
+
+    public static bool ClipCursor(nint none)
+    {
+        if (OnWindows) return W.ClipCursor(none);
+        Cursor.Clip = Rectangle.Empty;
+        return true;
+    }
+
+    public static bool GetClipCursor(out RECT rect)
+    {
+        if (OnWindows) return W.GetClipCursor(out rect);
+        Rectangle clip = Cursor.Clip.IsEmpty ? SystemInformation.VirtualScreen : Cursor.Clip;
+        rect = new RECT { Left = clip.Left, Top = clip.Top, Right = clip.Right, Bottom = clip.Bottom };
+        return true;
+    }
+
+    public static nint FindWindow(string? className, string? title) =>
+        OnWindows ? W.FindWindow(className, title) : NativeX11.Find(className, title);
+
+    public static bool EnumWindows(EnumWindowsProc callback, nint parameter)
+    {
+        if (OnWindows) return W.EnumWindows(callback, parameter);
+        foreach (nint window in NativeX11.TopWindows())
+        {
+            if (!callback(window, parameter)) break;
+        }
+        return true;
+    }
+
+    public static bool IsWindow(nint window) => OnWindows ? W.IsWindow(window) : NativeX11.Exists(window);
+    public static bool IsWindowVisible(nint window) => OnWindows ? W.IsWindowVisible(window) : NativeX11.Visible(window);
+    public static bool IsIconic(nint window) => OnWindows && W.IsIconic(window);
+
+    public static int GetWindowText(nint window, StringBuilder text, int capacity)
+    {
+        if (OnWindows) return W.GetWindowText(window, text, capacity);
+        text.Append(NativeX11.Title(window));
+        return text.Length;
+    }
+
+    public static int GetClassName(nint window, StringBuilder text, int capacity)
+    {
+        if (OnWindows) return W.GetClassName(window, text, capacity);
+        text.Append(NativeX11.ClassName(window));
+        return text.Length;
+    }
+
+    public static uint GetWindowThreadProcessId(nint window, out uint processId)
+    {
+        if (OnWindows) return W.GetWindowThreadProcessId(window, out processId);
+        processId = NativeX11.ProcessId(window);
+        return processId == 0 ? 0u : 1u;
+    }
+
+    public static bool GetClientRect(nint window, out RECT rect)
+    {
+        if (OnWindows) return W.GetClientRect(window, out rect);
+        Rectangle box = NativeX11.Box(window);
+        rect = new RECT { Right = box.Width, Bottom = box.Height };
+        return !box.IsEmpty;
+    }
+
+    public static bool ClientToScreen(nint window, ref POINT point)
+    {
+        if (OnWindows) return W.ClientToScreen(window, ref point);
+        Rectangle box = NativeX11.Box(window);
+        point.X += box.X;
+        point.Y += box.Y;
+        return !box.IsEmpty;
+    }
+
+    /// <summary>Off Windows nothing prints another program's window: false sends the caller to the screen copy.</summary>
+    public static bool PrintWindow(nint window, nint deviceContext, uint flags) =>
+        OnWindows && W.PrintWindow(window, deviceContext, flags);
+
+    static class W
+    {
+        [DllImport("user32.dll")] public static extern nint GetForegroundWindow();
+        [DllImport("user32.dll")] public static extern bool SetForegroundWindow(nint window);
+        [DllImport("user32.dll")] public static extern bool ShowWindow(nint window, int command);
+        [DllImport("user32.dll")] public static extern bool IsWindowArranged(nint window);
+        [DllImport("user32.dll")] public static extern bool AllowSetForegroundWindow(int processId);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)] public static extern int MessageBoxW(nint owner, string text, string caption, uint type);
+        [DllImport("winmm.dll")] public static extern uint timeBeginPeriod(uint milliseconds);
+        [DllImport("winmm.dll")] public static extern uint timeEndPeriod(uint milliseconds);
+        [DllImport("dwmapi.dll")] public static extern int DwmGetWindowAttribute(nint window, int attribute, out RECT value, int size);
+        [DllImport("dwmapi.dll")] public static extern int DwmSetWindowAttribute(nint window, int attribute, ref int value, int size);
+        [DllImport("uxtheme.dll", CharSet = CharSet.Unicode)] public static extern int SetWindowTheme(nint window, string appName, string? idList);
+        [DllImport("user32.dll")] public static extern nint SetCursor(nint cursor);
+        [DllImport("user32.dll")] public static extern bool SetCursorPos(int x, int y);
+        [DllImport("user32.dll")] public static extern bool ClipCursor(ref RECT rect);
+        [DllImport("user32.dll")] public static extern bool ClipCursor(nint none);
+        [DllImport("user32.dll")] public static extern bool GetClipCursor(out RECT rect);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)] public static extern nint FindWindow(string? className, string? title);
+        [DllImport("user32.dll")] public static extern bool EnumWindows(EnumWindowsProc callback, nint parameter);
+        [DllImport("user32.dll")] public static extern bool IsWindow(nint window);
+        [DllImport("user32.dll")] public static extern bool IsWindowVisible(nint window);
+        [DllImport("user32.dll")] public static extern bool IsIconic(nint window);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)] public static extern int GetWindowText(nint window, StringBuilder text, int capacity);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)] public static extern int GetClassName(nint window, StringBuilder text, int capacity);
+        [DllImport("user32.dll")] public static extern uint GetWindowThreadProcessId(nint window, out uint processId);
+        [DllImport("user32.dll")] public static extern bool GetClientRect(nint window, out RECT rect);
+        [DllImport("user32.dll")] public static extern bool ClientToScreen(nint window, ref POINT point);
+        [DllImport("user32.dll")] public static extern bool PrintWindow(nint window, nint deviceContext, uint flags);
+    }
+}

@@ -1,0 +1,162 @@
+using System.Runtime.InteropServices;
+
+namespace PhoneControl;
+
+/// <summary>
+/// Other programs' top windows as the X server knows them: what Native answers for window
+/// lookups where Windows is not underneath. One display connection, used under a lock.
+/// </summary>
+static class NativeX11
+{
+    static readonly object Gate = new();
+    static nint _display;
+
+    static nint Display()
+    {
+        if (_display != 0) return _display;
+        // A window that closes between two calls must not end the program, as Xlib's own handler would.
+        XSetErrorHandler(IgnoreErrors);
+        return _display = XOpenDisplay(0);
+    }
+
+    /// <summary>The windows that carry a title, found below the root in the order of the tree.</summary>
+    public static List<nint> TopWindows()
+    {
+        List<nint> found = [];
+        lock (Gate)
+        {
+            nint display = Display();
+            if (display != 0) Walk(display, XDefaultRootWindow(display), found, 0);
+        }
+        return found;
+    }
+
+    static void Walk(nint display, nint window, List<nint> found, int depth)
+    {
+        if (XQueryTree(display, window, out _, out _, out nint children, out uint count) == 0) return;
+        try
+        {
+            for (int i = 0; i < count; i++)
+            {
+                nint child = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+                if (TitleOf(display, child) is not null) found.Add(child);
+                else if (depth < 3) Walk(display, child, found, depth + 1);
+            }
+        }
+        finally
+        {
+            if (children != 0) XFree(children);
+        }
+    }
+
+    public static nint Find(string? className, string? title)
+    {
+        foreach (nint window in TopWindows())
+        {
+            if ((title is null || Title(window) == title) && (className is null || ClassName(window) == className))
+                return window;
+        }
+        return 0;
+    }
+
+    public static bool Exists(nint window) => Attributes(window, out _);
+
+    public static bool Visible(nint window) => Attributes(window, out XWindowAttributes attributes) && attributes.map_state == 2;
+
+    public static string Title(nint window)
+    {
+        lock (Gate) return Display() == 0 ? string.Empty : TitleOf(_display, window) ?? string.Empty;
+    }
+
+    static string? TitleOf(nint display, nint window)
+    {
+        if (XFetchName(display, window, out nint name) == 0 || name == 0) return null;
+        string text = Marshal.PtrToStringAnsi(name) ?? string.Empty;
+        XFree(name);
+        return text;
+    }
+
+    public static string ClassName(nint window)
+    {
+        lock (Gate)
+        {
+            if (Display() == 0) return string.Empty;
+            XClassHint hint = default;
+            if (XGetClassHint(_display, window, ref hint) == 0) return string.Empty;
+            string text = Marshal.PtrToStringAnsi(hint.res_class) ?? string.Empty;
+            if (hint.res_name != 0) XFree(hint.res_name);
+            if (hint.res_class != 0) XFree(hint.res_class);
+            return text;
+        }
+    }
+
+    public static uint ProcessId(nint window)
+    {
+        lock (Gate)
+        {
+            if (Display() == 0) return 0;
+            nint atom = XInternAtom(_display, "_NET_WM_PID", false);
+            if (XGetWindowProperty(_display, window, atom, 0, 1, false, 6 /* XA_CARDINAL */, out _, out _,
+                    out nint items, out _, out nint data) != 0 || data == 0) return 0;
+            uint id = items > 0 ? (uint)Marshal.ReadInt32(data) : 0;
+            XFree(data);
+            return id;
+        }
+    }
+
+    /// <summary>The window's client area on the screen; empty when the window is gone.</summary>
+    public static Rectangle Box(nint window)
+    {
+        if (!Attributes(window, out XWindowAttributes attributes)) return Rectangle.Empty;
+        lock (Gate)
+        {
+            XTranslateCoordinates(_display, window, XDefaultRootWindow(_display), 0, 0, out int x, out int y, out _);
+            return new Rectangle(x, y, attributes.width, attributes.height);
+        }
+    }
+
+    static bool Attributes(nint window, out XWindowAttributes attributes)
+    {
+        attributes = default;
+        lock (Gate)
+        {
+            if (Display() == 0 || window == 0) return false;
+            return XGetWindowAttributes(_display, window, ref attributes) != 0;
+        }
+    }
+
+    delegate int ErrorHandler(nint display, nint error);
+    static readonly ErrorHandler IgnoreErrors = (_, _) => 0;
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct XClassHint { public nint res_name, res_class; }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct XWindowAttributes
+    {
+        public int x, y, width, height, border_width, depth;
+        public nint visual, root;
+        public int c_class, bit_gravity, win_gravity, backing_store;
+        public nint backing_planes, backing_pixel;
+        public int save_under;
+        public nint colormap;
+        public int map_installed, map_state;
+        public nint all_event_masks, your_event_mask, do_not_propagate_mask;
+        public int override_redirect;
+        public nint screen;
+    }
+
+    const string X = "libX11.so.6";
+    [DllImport(X)] static extern nint XOpenDisplay(nint name);
+    [DllImport(X)] static extern nint XDefaultRootWindow(nint display);
+    [DllImport(X)] static extern int XQueryTree(nint display, nint window, out nint root, out nint parent, out nint children, out uint count);
+    [DllImport(X)] static extern int XFree(nint data);
+    [DllImport(X)] static extern int XFetchName(nint display, nint window, out nint name);
+    [DllImport(X)] static extern int XGetClassHint(nint display, nint window, ref XClassHint hint);
+    [DllImport(X)] static extern nint XInternAtom(nint display, string name, bool onlyIfExists);
+    [DllImport(X)] static extern int XGetWindowProperty(nint display, nint window, nint property, nint offset, nint length, bool delete,
+        nint type, out nint actualType, out int actualFormat, out nint items, out nint bytesAfter, out nint data);
+    [DllImport(X)] static extern int XGetWindowAttributes(nint display, nint window, ref XWindowAttributes attributes);
+    [DllImport(X)] static extern bool XTranslateCoordinates(nint display, nint source, nint destination, int x, int y, out int destinationX, out int destinationY, out nint child);
+    [DllImport(X)] static extern nint XSetErrorHandler(ErrorHandler handler);
+}
