@@ -19,7 +19,7 @@ static class Native
 
     public delegate bool EnumWindowsProc(nint window, nint parameter);
 
-    public static nint GetForegroundWindow() => OnWindows ? W.GetForegroundWindow() : Form.ActiveForm?.Handle ?? 0;
+    public static nint GetForegroundWindow() => OnWindows ? W.GetForegroundWindow() : Form.ActiveForm?.Handle ?? IntPtr.Zero;
 
     public static bool SetForegroundWindow(nint window)
     {

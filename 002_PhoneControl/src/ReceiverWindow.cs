@@ -94,7 +94,7 @@ sealed class ReceiverWindow
             foundAt = _foundAt;
         }
         TaskbarButton?.Invoke(window, false, false);
-        _log($"[rwin ] the receiver's video window 0x{window.ToInt64():X} is kept behind this window");
+        _log($"[rwin ] the receiver's video window 0x{(long)window:X} is kept behind this window");
         HiddenNow?.Invoke(window, foundAt);
     }
 

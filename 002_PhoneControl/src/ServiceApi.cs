@@ -15,30 +15,25 @@ namespace PhoneControl;
 /// </summary>
 internal sealed class ServiceApi
 {
-    readonly WebApplication _app;
+    readonly IWebHost _app;
 
-    ServiceApi(WebApplication app) => _app = app;
+    ServiceApi(IWebHost app) => _app = app;
 
     public static ServiceApi Start(int port, string version, MainForm window, HidLink hid,
                                    ScreenGrabber grabber, AutoRestart autoRestart, Settings settings,
                                    Action<string> log)
     {
-        var builder = WebApplication.CreateBuilder(new WebApplicationOptions
-        {
-            ContentRootPath = AppContext.BaseDirectory,
-        });
+        var builder = new WebHostBuilder().UseContentRoot(AppContext.BaseDirectory);
         // The framework logs nothing; the service's own messages go through log.
-        builder.Logging.ClearProviders();
-        builder.Services.Configure<HostOptions>(options => options.ShutdownTimeout = TimeSpan.FromSeconds(2));
+        builder.ConfigureLogging(logging => logging.ClearProviders());
+        builder.UseShutdownTimeout(TimeSpan.FromSeconds(2));
 
         // 127.0.0.1 and nothing else: from the LAN you do not even reach that far.
-        builder.WebHost.ConfigureKestrel(options =>
+        builder.UseKestrel(options =>
         {
             options.AddServerHeader = false;
             options.Listen(System.Net.IPAddress.Loopback, port);
         });
-
-        var app = builder.Build();
 
         // Local names only. IsLoopback on the remote address is not enough: a request
         // forwarded through a proxy would arrive on loopback with a hostname of the
@@ -56,7 +51,8 @@ internal sealed class ServiceApi
             $"http://127.0.0.1:{port}"
         };
 
-        // Registered before MapGet, so it runs before the endpoint on every request.
+        builder.Configure(app => {
+        // Registered before the endpoint, so it runs before it on every request.
         app.Use(async (HttpContext context, Func<Task> next) =>
         {
             var remote = context.Connection.RemoteIpAddress;
@@ -66,7 +62,7 @@ internal sealed class ServiceApi
 
             // A request without an Origin is accepted only for GET; with one, the
             // origin must be this service itself.
-            string origin = context.Request.Headers.Origin.ToString();
+            string origin = context.Request.Headers["Origin"].ToString();
             bool write = !HttpMethods.IsGet(context.Request.Method);
             // A POST without an Origin gets false and is refused; a GET without one passes.
             bool sameSite = origin.Length == 0 ? !write : allowedOrigins.Contains(origin);
@@ -85,21 +81,32 @@ internal sealed class ServiceApi
                 return;
             }
 
-            context.Response.Headers.CacheControl = "no-store";
-            context.Response.Headers.XContentTypeOptions = "nosniff";
+            context.Response.Headers["Cache-Control"] = "no-store";
+            context.Response.Headers["X-Content-Type-Options"] = "nosniff";
             await next();
         });
 
         // The anonymous object is serialized under its property names; ui is null while the window
         // is closing.
-        app.MapGet("/api/status", () => Results.Json(new
+        app.Run(async context =>
         {
-            version,
-            bluetooth = hid.GetStatus(),
-            screen = grabber.GetStatus(),
-            autoRestart = autoRestart.GetStatus(),
-            ui = OnWindow<Dictionary<string, object>>(window, window.Describe),
-        }));
+            if (!HttpMethods.IsGet(context.Request.Method) || context.Request.Path != "/api/status")
+            {
+                context.Response.StatusCode = StatusCodes.Status404NotFound;
+                return;
+            }
+            context.Response.ContentType = "application/json; charset=utf-8";
+            await context.Response.WriteAsync(JsonSerializer.Serialize(new
+            {
+                version,
+                bluetooth = hid.GetStatus(),
+                screen = grabber.GetStatus(),
+                autoRestart = autoRestart.GetStatus(),
+                ui = OnWindow<Dictionary<string, object>>(window, window.Describe),
+            }, new JsonSerializerOptions(JsonSerializerDefaults.Web)));
+        });
+        });
+        var app = builder.Build();
 
         // Blocks until the host has started, so the log line below follows a running listener.
         app.StartAsync().GetAwaiter().GetResult();
@@ -118,7 +125,7 @@ internal sealed class ServiceApi
             // Invoke runs Describe on the window's UI thread and holds the request until it
             // returns; if the handle goes away between the check and the call, the catch below
             // answers instead.
-            return window.IsDisposed || !window.IsHandleCreated ? whenClosing : window.Invoke(what);
+            return window.IsDisposed || !window.IsHandleCreated ? whenClosing : (T?)window.Invoke(what);
         }
         catch (InvalidOperationException)
         {

@@ -1,0 +1,75 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace PhoneControl;
+
+/// <summary>
+/// The few .NET Core members the program calls that .NET Framework 4.8 lacks, as extension
+/// members so that the callers stay as they are.
+/// </summary>
+internal static class Compat
+{
+    extension(Environment)
+    {
+        /// <summary>Milliseconds from a monotonic clock, as Environment.TickCount64.</summary>
+        public static long TickCount64 => Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000);
+        public static int ProcessId => Process.GetCurrentProcess().Id;
+        public static string? ProcessPath => Process.GetCurrentProcess().MainModule?.FileName;
+    }
+
+    extension(Math)
+    {
+        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+        public static long Clamp(long value, long min, long max) => value < min ? min : value > max ? max : value;
+        public static double Clamp(double value, double min, double max) => value < min ? min : value > max ? max : value;
+    }
+
+    extension(string)
+    {
+        public static string Create(IFormatProvider provider, FormattableString text) => text.ToString(provider);
+    }
+
+    extension(nint)
+    {
+        public static nint Zero => IntPtr.Zero;
+    }
+
+    extension(Interlocked)
+    {
+        public static long Read(in long location) => Interlocked.Read(ref Unsafe.AsRef(in location));
+    }
+
+    extension(Application)
+    {
+        /// <summary>Per-monitor awareness on Windows 10 1703 and later; elsewhere nothing changes.</summary>
+        public static bool SetHighDpiMode(HighDpiMode mode)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT || mode != HighDpiMode.PerMonitorV2) return false;
+            try { return SetProcessDpiAwarenessContext(-4); }
+            catch (EntryPointNotFoundException) { return false; }
+        }
+    }
+
+    [DllImport("user32.dll")]
+    static extern bool SetProcessDpiAwarenessContext(nint context);
+
+    public static T Invoke<T>(this Control control, Func<T> method) => (T)control.Invoke(method);
+
+    public static string[] Split(this string text, char separator, int count) => text.Split(new[] { separator }, count);
+
+    public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
+    {
+        key = pair.Key;
+        value = pair.Value;
+    }
+
+    /// <summary>Waits for the task at most `timeout`, then throws TimeoutException.</summary>
+    public static async Task WaitAsync(this Task task, TimeSpan timeout)
+    {
+        if (await Task.WhenAny(task, Task.Delay(timeout)).ConfigureAwait(false) != task) throw new TimeoutException();
+        await task.ConfigureAwait(false);
+    }
+}
+
+internal enum HighDpiMode { Unaware, SystemAware, PerMonitor, PerMonitorV2, DpiUnawareGdiScaled }
