@@ -54,6 +54,23 @@ internal static class Compat
     [DllImport("user32.dll")]
     static extern bool SetProcessDpiAwarenessContext(nint context);
 
+    static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
+
+    /// <summary>Control.DeviceDpi, which Mono's Windows Forms lacks; there the screen counts as 96 DPI.</summary>
+    public static int Dpi(this Control control) => OnMono ? 96 : DeviceDpiOf(control);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static int DeviceDpiOf(Control control) => control.DeviceDpi;
+
+    /// <summary>Form.DpiChanged where the runtime has it.</summary>
+    public static void WhenDpiChanges(this Form form, EventHandler handler)
+    {
+        if (!OnMono) Subscribe(form, handler);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static void Subscribe(Form form, EventHandler handler) => form.DpiChanged += (sender, e) => handler(sender, e);
+
     public static T Invoke<T>(this Control control, Func<T> method) => (T)control.Invoke(method);
 
     public static string[] Split(this string text, char separator, int count) => text.Split(new[] { separator }, count);

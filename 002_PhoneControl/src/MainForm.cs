@@ -521,6 +521,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         // out smaller than it.
         MinimumSize = CompactMinimum;
         StartPosition = FormStartPosition.Manual;
+        this.WhenDpiChanges(OnDpiChanged);
 
         // The icon comes from the embedded resource, or else from the executable; if either read
         // fails, the default icon stays.
@@ -1502,9 +1503,8 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         TellHost();
     }
 
-    protected override void OnDpiChanged(DpiChangedEventArgs e)
+    void OnDpiChanged(object? sender, EventArgs e)
     {
-        base.OnDpiChanged(e);
         // The panel's remembered widening follows the new screen's scale.
         if (_panelWidenedBy > 0)
         {
@@ -3313,7 +3313,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
                 ["visible"] = Visible,
                 ["active"] = _active,
                 ["inTaskbar"] = ShowInTaskbar,
-                ["dpi"] = DeviceDpi
+                ["dpi"] = this.Dpi()
             },
             ["panel"] = new Dictionary<string, object>
             {

@@ -124,14 +124,14 @@ sealed class PictureView : Control
     /// </summary>
     private void MakeFonts()
     {
-        if (_tipFont is not null && _tipFontDpi == DeviceDpi)
+        if (_tipFont is not null && _tipFontDpi == this.Dpi())
             return;
 
         _tipFont?.Dispose();
         _problemFont?.Dispose();
-        _tipFontDpi = DeviceDpi;
-        _tipFont    = new Font("Segoe UI", 10.5f * DeviceDpi / 72f, GraphicsUnit.Pixel);
-        _problemFont = new Font("Segoe UI", 9f * DeviceDpi / 72f, GraphicsUnit.Pixel);
+        _tipFontDpi = this.Dpi();
+        _tipFont    = new Font("Segoe UI", 10.5f * this.Dpi() / 72f, GraphicsUnit.Pixel);
+        _problemFont = new Font("Segoe UI", 9f * this.Dpi() / 72f, GraphicsUnit.Pixel);
     }
 
     private string      _problem      = string.Empty;                      // drawn as a pill at the foot of the picture
@@ -693,7 +693,7 @@ sealed class PictureView : Control
             if (x == 0 && y == 0)
                 return;
 
-            Input.RelativeMove(x * 96d / DeviceDpi, y * 96d / DeviceDpi);
+            Input.RelativeMove(x * 96d / this.Dpi(), y * 96d / this.Dpi());
             MouseKeeper.MoveTo(_centre);
             return;
         }

@@ -397,7 +397,7 @@ static class Look
     /// Scales a 96-DPI size by the control's current DeviceDpi. At 144 DPI, 10 becomes 15; at 120
     /// DPI, 10 gives 12.5, which Math.Round rounds to even as 12.
     /// </summary>
-    public static int S(this Control control, int pixels) => (int)Math.Round(pixels * control.DeviceDpi / 96.0);
+    public static int S(this Control control, int pixels) => (int)Math.Round(pixels * control.Dpi() / 96.0);
 
     // One figure with its arcs joined by straight lines.
     public static GraphicsPath Rounded(Rectangle box, int radius)
