@@ -1,0 +1,76 @@
+// Stand-in for the UxPlay AirPlay receiver, a host program that is not rebuilt here. It listens on
+// the AirPlay port and shows a window titled as the receiver's video window, with a picture that
+// changes every half second, so that PhoneControl finds, grabs and counts it. The phone is
+// stood for by two connections of its own to the port.
+using System;
+using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+static class Program
+{
+    static readonly System.Collections.Generic.List<TcpClient> Phones = new();
+
+    [STAThread]
+    static void Main()
+    {
+        var listener = new TcpListener(IPAddress.Any, 7000);
+        listener.Start();
+        listener.BeginAcceptTcpClient(Accept, listener);
+        // The phone's mirroring session: a control and a video connection to the AirPlay port, unless UXPLAY_PHONE=off.
+        if (Environment.GetEnvironmentVariable("UXPLAY_PHONE") != "off")
+            for (int i = 0; i < 2; i++) Phones.Add(new TcpClient("127.0.0.1", 7000));
+
+        int frame = 0;
+        var window = new Form { Text = "AirPlay Video Stream", ClientSize = new Size(390, 844), BackColor = Color.Black };
+        window.Paint += (_, e) =>
+        {
+            var screen = new Rectangle(20, 20, window.ClientSize.Width - 40, window.ClientSize.Height - 40);
+            e.Graphics.FillRectangle(Brushes.SteelBlue, screen);
+            e.Graphics.FillEllipse(Brushes.Orange, screen.Left + frame * 17 % (screen.Width - 60), screen.Top + 100, 60, 60);
+            e.Graphics.DrawString("Frame " + frame, SystemFonts.DefaultFont, Brushes.White, screen.Left + 10, screen.Top + 10);
+        };
+        if (Environment.OSVersion.Platform == PlatformID.Unix) window.Shown += (_, _) => TellProcessId(window.Handle);
+        var timer = new Timer { Interval = 500 };
+        timer.Tick += (_, _) => { frame += 1; window.Invalidate(); };
+        timer.Start();
+        Application.Run(window);
+        listener.Stop();
+    }
+
+    /// <summary>Sets _NET_WM_PID on the X11 top-level window, as a receiver's toolkit does.</summary>
+    static void TellProcessId(IntPtr window)
+    {
+        IntPtr display = XOpenDisplay(IntPtr.Zero);
+        while (XQueryTree(display, window, out IntPtr root, out IntPtr parent, out IntPtr children, out _) != 0)
+        {
+            if (children != IntPtr.Zero) XFree(children);
+            if (parent == root || parent == IntPtr.Zero) break;
+            window = parent;
+        }
+        var id = new[] { (IntPtr)System.Diagnostics.Process.GetCurrentProcess().Id };
+        XChangeProperty(display, window, XInternAtom(display, "_NET_WM_PID", false), (IntPtr)6, 32, 0, id, 1);
+        XCloseDisplay(display);
+    }
+
+    [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+    [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+    [DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
+    [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+    [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
+    [DllImport("libX11.so.6")] static extern int XChangeProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr type, int format, int mode, IntPtr[] data, int count);
+
+    /// <summary>Keeps each connection open, as the phone's mirroring session would be.</summary>
+    static void Accept(IAsyncResult result)
+    {
+        var listener = (TcpListener)result.AsyncState!;
+        try
+        {
+            lock (Phones) Phones.Add(listener.EndAcceptTcpClient(result));
+            listener.BeginAcceptTcpClient(Accept, listener);
+        }
+        catch (ObjectDisposedException) { }
+    }
+}
