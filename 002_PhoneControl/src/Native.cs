@@ -147,7 +147,7 @@ static class Native
 
     /// <summary>Off Windows nothing prints another program's window: false sends the caller to the screen copy.</summary>
     public static bool PrintWindow(nint window, nint deviceContext, uint flags) =>
-        OnWindows && W.PrintWindow(window, deviceContext, flags);
+        OnWindows ? W.PrintWindow(window, deviceContext, flags) : NativeX11.Print(window, deviceContext);
 
     static class W
     {

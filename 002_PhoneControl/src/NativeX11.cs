@@ -1,3 +1,4 @@
+using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
 namespace PhoneControl;
@@ -115,6 +116,37 @@ static class NativeX11
         }
     }
 
+    /// <summary>Draws the window's own pixels into a device context of a bitmap, as PrintWindow does.</summary>
+    public static bool Print(nint window, nint deviceContext)
+    {
+        if (!Attributes(window, out XWindowAttributes attributes)) return false;
+        using var picture = new Bitmap(attributes.width, attributes.height, PixelFormat.Format32bppRgb);
+        lock (Gate)
+        {
+            nint image = XGetImage(_display, window, 0, 0, (uint)attributes.width, (uint)attributes.height, ~0UL, 2 /* ZPixmap */);
+            if (image == 0) return false;
+            try
+            {
+                // XImage: data at 16, bytes_per_line at 44, bits_per_pixel at 48 (64-bit layout).
+                if (Marshal.ReadInt32(image, 48) != 32) return false;
+                nint data = Marshal.ReadIntPtr(image, 16);
+                int stride = Marshal.ReadInt32(image, 44);
+                var pixels = picture.LockBits(new Rectangle(Point.Empty, picture.Size), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+                var row = new byte[attributes.width * 4];
+                for (int y = 0; y < attributes.height; y++)
+                {
+                    Marshal.Copy(data + y * stride, row, 0, row.Length);
+                    Marshal.Copy(row, 0, pixels.Scan0 + y * pixels.Stride, row.Length);
+                }
+                picture.UnlockBits(pixels);
+            }
+            finally { XDestroyImage(image); }
+        }
+        using var graphics = Graphics.FromHdc(deviceContext);
+        graphics.DrawImageUnscaled(picture, 0, 0);
+        return true;
+    }
+
     static bool Attributes(nint window, out XWindowAttributes attributes)
     {
         attributes = default;
@@ -148,6 +180,8 @@ static class NativeX11
 
     const string X = "libX11.so.6";
     [DllImport(X)] static extern nint XOpenDisplay(nint name);
+    [DllImport(X)] static extern nint XGetImage(nint display, nint window, int x, int y, uint width, uint height, ulong planes, int format);
+    [DllImport(X)] static extern int XDestroyImage(nint image);
     [DllImport(X)] static extern nint XDefaultRootWindow(nint display);
     [DllImport(X)] static extern int XQueryTree(nint display, nint window, out nint root, out nint parent, out nint children, out uint count);
     [DllImport(X)] static extern int XFree(nint data);
