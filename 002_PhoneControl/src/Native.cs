@@ -145,7 +145,7 @@ static class Native
         return !box.IsEmpty;
     }
 
-    /// <summary>Off Windows nothing prints another program's window: false sends the caller to the screen copy.</summary>
+    /// <summary>Off Windows the X server's copy of the window is printed; false sends the caller to the screen copy.</summary>
     public static bool PrintWindow(nint window, nint deviceContext, uint flags) =>
         OnWindows ? W.PrintWindow(window, deviceContext, flags) : NativeX11.Print(window, deviceContext);
 

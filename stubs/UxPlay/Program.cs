@@ -11,7 +11,7 @@ using System.Windows.Forms;
 
 static class Program
 {
-    static readonly System.Collections.Generic.List<TcpClient> Phones = new();
+    static readonly System.Collections.Generic.List<TcpClient> Connections = new();
 
     [STAThread]
     static void Main()
@@ -21,7 +21,7 @@ static class Program
         listener.BeginAcceptTcpClient(Accept, listener);
         // The phone's mirroring session: a control and a video connection to the AirPlay port, unless UXPLAY_PHONE=off.
         if (Environment.GetEnvironmentVariable("UXPLAY_PHONE") != "off")
-            for (int i = 0; i < 2; i++) Phones.Add(new TcpClient("127.0.0.1", 7000));
+            for (int i = 0; i < 2; i++) lock (Connections) Connections.Add(new TcpClient("127.0.0.1", 7000));
 
         int frame = 0;
         var window = new Form { Text = "AirPlay Video Stream", ClientSize = new Size(390, 844), BackColor = Color.Black };
@@ -68,7 +68,7 @@ static class Program
         var listener = (TcpListener)result.AsyncState!;
         try
         {
-            lock (Phones) Phones.Add(listener.EndAcceptTcpClient(result));
+            lock (Connections) Connections.Add(listener.EndAcceptTcpClient(result));
             listener.BeginAcceptTcpClient(Accept, listener);
         }
         catch (ObjectDisposedException) { }
