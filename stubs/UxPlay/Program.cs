@@ -32,7 +32,8 @@ static class Program
             e.Graphics.FillEllipse(Brushes.Orange, screen.Left + frame * 17 % (screen.Width - 60), screen.Top + 100, 60, 60);
             e.Graphics.DrawString("Frame " + frame, SystemFonts.DefaultFont, Brushes.White, screen.Left + 10, screen.Top + 10);
         };
-        if (Environment.OSVersion.Platform == PlatformID.Unix) window.Shown += (_, _) => TellProcessId(window.Handle);
+        // Set on its own top-level window before it is mapped: a window manager puts its frame above it once it is shown.
+        if (Environment.OSVersion.Platform == PlatformID.Unix) window.HandleCreated += (_, _) => TellProcessId(window.Handle);
         var timer = new Timer { Interval = 500 };
         timer.Tick += (_, _) => { frame += 1; window.Invalidate(); };
         timer.Start();
