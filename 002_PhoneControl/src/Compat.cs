@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -70,6 +71,16 @@ internal static class Compat
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     static void Subscribe(Form form, EventHandler handler) => form.DpiChanged += (sender, e) => handler(sender, e);
+
+    /// <summary>
+    /// ActiveControl = null, which Mono's Windows Forms ignores; there its field is cleared too, so
+    /// that the form itself keeps the focus it is given, as on Windows.
+    /// </summary>
+    public static void ClearActiveControl(this ContainerControl form)
+    {
+        form.ActiveControl = null;
+        if (OnMono) typeof(ContainerControl).GetField("active_control", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(form, null);
+    }
 
     public static T Invoke<T>(this Control control, Func<T> method) => (T)control.Invoke(method);
 

@@ -2146,7 +2146,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
             {
                 return false;
             }
-            long info = m.LParam.ToInt64();
+            long info = Native.KeyLParam(m.LParam.ToInt64());
             // From lParam: bits 16 to 23 are the scan code, bit 24 the extended-key flag and bit
             // 30 whether the key was already down, as in an auto-repeat.
             return _input.KeyDown((int)(info >> 16) & 0xFF, (info & 0x1000000) != 0, (info & 0x40000000) != 0);
@@ -2161,7 +2161,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
                 {
                     return false;
                 }
-                long info = m.LParam.ToInt64();
+                long info = Native.KeyLParam(m.LParam.ToInt64());
                 return _input.KeyUp((int)(info >> 16) & 0xFF, (info & 0x1000000) != 0);
             }
             case 0x0102 or 0x0103 or 0x0106 or 0x0107: // WM_CHAR, WM_DEADCHAR, WM_SYSCHAR, WM_SYSDEADCHAR

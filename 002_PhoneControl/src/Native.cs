@@ -72,6 +72,7 @@ static class Native
     {
         if (OnWindows) return W.ClipCursor(ref rect);
         Cursor.Clip = Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom);
+        _clip = rect;
         return true;
     }
 
@@ -79,16 +80,41 @@ static class Native
     {
         if (OnWindows) return W.ClipCursor(none);
         Cursor.Clip = Rectangle.Empty;
+        _clip = default;
         return true;
     }
 
+    /// <summary>
+    /// Off Windows, the rectangle ClipCursor was last given (Mono's Cursor.Clip always reads back
+    /// the whole screen); with no clip, the whole screen, as on Windows.
+    /// </summary>
     public static bool GetClipCursor(out RECT rect)
     {
         if (OnWindows) return W.GetClipCursor(out rect);
-        Rectangle clip = Cursor.Clip.IsEmpty ? SystemInformation.VirtualScreen : Cursor.Clip;
-        rect = new RECT { Left = clip.Left, Top = clip.Top, Right = clip.Right, Bottom = clip.Bottom };
+        Rectangle screen = SystemInformation.VirtualScreen;
+        rect = _clip.Right > _clip.Left ? _clip : new RECT { Left = screen.Left, Top = screen.Top, Right = screen.Right, Bottom = screen.Bottom };
         return true;
     }
+
+    static RECT _clip;
+
+    /// <summary>
+    /// A key message's lParam as Windows gives it. Mono puts the X keycode in bits 16 to 23 and sets
+    /// bit 30 on every key-down; off Windows the set-1 scan code and extended flag are put there
+    /// instead (X keycode - 8 is the Linux key code, the set-1 code on the main block), and the
+    /// repeat bit, which Mono does not give, is cleared.
+    /// </summary>
+    public static long KeyLParam(long info)
+    {
+        if (OnWindows) return info;
+        int linux = (int)(info >> 16 & 0xFF) - 8;
+        int index = Array.IndexOf(LinuxExtended, linux);
+        long scan = index >= 0 ? ExtendedScan[index] | 0x100 : linux & 0xFF;
+        return (info & 0xFFFF) | (scan << 16) | (info & 0x80000000L);
+    }
+
+    static readonly int[] LinuxExtended = [96, 97, 98, 100, 102, 103, 104, 105, 106, 107, 108, 109, 110, 111, 125, 126, 127];
+    static readonly int[] ExtendedScan = [0x1C, 0x1D, 0x35, 0x38, 0x47, 0x48, 0x49, 0x4B, 0x4D, 0x4F, 0x50, 0x51, 0x52, 0x53, 0x5B, 0x5C, 0x5D];
 
     public static nint FindWindow(string? className, string? title) =>
         OnWindows ? W.FindWindow(className, title) : NativeX11.Find(className, title);

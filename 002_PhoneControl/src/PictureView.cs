@@ -808,7 +808,7 @@ sealed class PictureView : Control
         {
             // Clearing the active control takes focus away; if it stays here, the form itself is
             // focused.
-            form.ActiveControl = null;
+            form.ClearActiveControl();
             if (Focused)
                 form.Focus();
         }
