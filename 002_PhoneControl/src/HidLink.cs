@@ -91,7 +91,7 @@ public sealed class HidLink : IAsyncDisposable
     private volatile string? _error;
 
     /// <summary>Held while this program owns the Bluetooth peripheral, so that only one runs at a time.</summary>
-    private System.Threading.Mutex? _radioMutex;
+    private NamedMutex? _radioMutex;
 
     /// <summary>
     /// Both are set by Start and are awaited for up to three seconds each in DisposeAsync.
@@ -902,7 +902,7 @@ public sealed class HidLink : IAsyncDisposable
     {
         // Whether the named mutex was newly created decides ownership: the handle kept in
         // _radioMutex keeps the name alive until ReleaseRadioMutex.
-        var mutex = new System.Threading.Mutex(false, @"Local\BleHid.Peripheral", out var isFirst);
+        var mutex = new NamedMutex(@"Local\BleHid.Peripheral", out var isFirst);
         if (!isFirst)
         {
             // Another holder exists, so this handle is closed and the supervisor retries in 5 s.

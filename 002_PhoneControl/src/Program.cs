@@ -61,7 +61,7 @@ static class Program
         language ??= Settings.ReadProgramLanguage(Path.Combine(dataDir, "settings.txt"));
         Lang.Init(language);
 
-        Mutex? single = BecomeTheOnlyCopy(out bool answered);
+        IDisposable? single = BecomeTheOnlyCopy(out bool answered);
         try
         {
             // No mutex means another copy holds the name; answered tells whether that copy came to
@@ -73,7 +73,7 @@ static class Program
                     Log("[start] started a second time: the window that is already open was brought to the front");
                     return 0;
                 }
-                Tell(Lang.T("Программа «Galvinex iPhone» уже запущена, но не отвечает. Подождите несколько секунд и запустите её ещё раз."));
+                Tell(Lang.T("Программа «Tapnaut iPhone» уже запущена, но не отвечает. Подождите несколько секунд и запустите её ещё раз."));
                 return 1;
             }
 
@@ -93,7 +93,7 @@ static class Program
             {
                 WindowsMouseKeeper.FreeForExit();
                 Log($"[error] {e}");
-                Tell(Lang.F("Программа «Galvinex iPhone» закрылась из-за ошибки: {0}", e.Message));
+                Tell(Lang.F("Программа «Tapnaut iPhone» закрылась из-за ошибки: {0}", e.Message));
                 return 1;
             }
         }
@@ -147,7 +147,7 @@ static class Program
                 Log("[error] " + ex.Message);
             }
             if (++errors < 5) return;
-            Tell(Lang.T("В программе «Galvinex iPhone» повторяется ошибка, поэтому она закрывается. Запустите её снова ярлыком «Galvinex iPhone»."));
+            Tell(Lang.T("В программе «Tapnaut iPhone» повторяется ошибка, поэтому она закрывается. Запустите её снова ярлыком «Tapnaut iPhone»."));
             Application.Exit();
         };
         // The process is about to end, so the mouse and the receiver window are put back at once.
@@ -239,8 +239,8 @@ static class Program
         // Show and Shown are named auto-reset events that a second start opens to wake this copy
         // and wait for its answer.
         using var stopListening = new ManualResetEvent(false);
-        using var show = new EventWaitHandle(false, EventResetMode.AutoReset, ShowEventName);
-        using var shown = new EventWaitHandle(false, EventResetMode.AutoReset, ShownEventName);
+        using var show = new NamedEvent(ShowEventName);
+        using var shown = new NamedEvent(ShownEventName);
         new Thread(() =>
         {
             // Index 0 is show; a set stopListening ends the loop once the message loop has
@@ -276,7 +276,7 @@ static class Program
     }
 
     // Ein zweiter Start holt das laufende Fenster nach vorn statt ein zweites daneben zu legen.
-    static Mutex? BecomeTheOnlyCopy(out bool answered)
+    static IDisposable? BecomeTheOnlyCopy(out bool answered)
     {
         // Tries for up to 8 s: each pass either takes the name, gets the running copy to show
         // itself, or waits 400 ms and tries again, so a copy that is closing can be replaced.
@@ -286,7 +286,7 @@ static class Program
         {
             // The mutex is never acquired; holding its handle keeps the name in use until Main
             // disposes it.
-            var mutex = new Mutex(false, SingletonName, out bool isFirst);
+            var mutex = new NamedMutex(SingletonName, out bool isFirst);
             if (isFirst) return mutex;
 
             mutex.Dispose();
@@ -301,10 +301,10 @@ static class Program
         try
         {
             // A missing event means no running copy is listening yet, which counts as no answer.
-            if (!EventWaitHandle.TryOpenExisting(ShowEventName, out var wake)) return false;
+            if (!NamedEvent.TryOpenExisting(ShowEventName, out var wake)) return false;
             using (wake)
             {
-                if (!EventWaitHandle.TryOpenExisting(ShownEventName, out var done)) return false;
+                if (!NamedEvent.TryOpenExisting(ShownEventName, out var done)) return false;
                 using (done)
                 {
                     // Reset first, so a stale Shown signal cannot pass for the answer to this
