@@ -171,6 +171,22 @@ static class Native
         return !box.IsEmpty;
     }
 
+    public static bool GetWindowRect(nint window, out RECT rect)
+    {
+        if (OnWindows) return W.GetWindowRect(window, out rect);
+        Rectangle box = NativeX11.Box(window);
+        rect = new RECT { Left = box.Left, Top = box.Top, Right = box.Right, Bottom = box.Bottom };
+        return !box.IsEmpty;
+    }
+
+    /// <summary>Off Windows the window manager is asked to move, size and restack the window (SWP_NOZORDER: no restack).</summary>
+    public static bool SetWindowPos(nint window, nint insertAfter, int x, int y, int width, int height, uint flags)
+    {
+        if (OnWindows) return W.SetWindowPos(window, insertAfter, x, y, width, height, flags);
+        NativeX11.Place(window, (flags & 0x4) != 0 ? 0 : insertAfter, new Rectangle(x, y, width, height));
+        return NativeX11.Exists(window);
+    }
+
     /// <summary>Off Windows the X server's copy of the window is printed; false sends the caller to the screen copy.</summary>
     public static bool PrintWindow(nint window, nint deviceContext, uint flags) =>
         OnWindows ? W.PrintWindow(window, deviceContext, flags) : NativeX11.Print(window, deviceContext);
@@ -203,6 +219,8 @@ static class Native
         [DllImport("user32.dll")] public static extern uint GetWindowThreadProcessId(nint window, out uint processId);
         [DllImport("user32.dll")] public static extern bool GetClientRect(nint window, out RECT rect);
         [DllImport("user32.dll")] public static extern bool ClientToScreen(nint window, ref POINT point);
+        [DllImport("user32.dll")] public static extern bool GetWindowRect(nint window, out RECT rect);
+        [DllImport("user32.dll")] public static extern bool SetWindowPos(nint window, nint insertAfter, int x, int y, int width, int height, uint flags);
         [DllImport("user32.dll")] public static extern bool PrintWindow(nint window, nint deviceContext, uint flags);
     }
 }

@@ -116,6 +116,63 @@ static class NativeX11
         }
     }
 
+    /// <summary>
+    /// Moves and sizes the window's own area to the place (StaticGravity: the window, not the
+    /// manager's frame, goes there) and, unless below is 0, puts it directly under that window:
+    /// requests to the window manager, which does both without activating it.
+    /// </summary>
+    public static void Place(nint window, nint below, Rectangle place)
+    {
+        lock (Gate)
+        {
+            if (Display() == 0) return;
+            Tell(window, "_NET_MOVERESIZE_WINDOW", 10 | 0xF << 8 | 2 << 12, place.X, place.Y, place.Width, place.Height);
+            if (below != 0) Tell(window, "_NET_RESTACK_WINDOW", 2, TitledAbove(below), 1 /* Below */);
+            XFlush(_display);
+        }
+    }
+
+    /// <summary>Asks the window manager to leave the window's button off the taskbar, or to give it back.</summary>
+    public static bool SkipTaskbar(nint window, bool skip)
+    {
+        lock (Gate)
+        {
+            if (Display() == 0) return false;
+            Tell(window, "_NET_WM_STATE", skip ? 1 : 0, XInternAtom(_display, "_NET_WM_STATE_SKIP_TASKBAR", false), 0, 2);
+            XFlush(_display);
+            return true;
+        }
+    }
+
+    /// <summary>An EWMH client message about the window, sent to the root window for the window manager.</summary>
+    static void Tell(nint window, string message, params long[] data)
+    {
+        var message32 = new long[24];
+        message32[0] = 33; // ClientMessage
+        message32[2] = 1;
+        message32[3] = _display;
+        message32[4] = window;
+        message32[5] = XInternAtom(_display, message, false);
+        message32[6] = 32;
+        Array.Copy(data, 0, message32, 7, data.Length);
+        XSendEvent(_display, XDefaultRootWindow(_display), false, 1 << 19 | 1 << 20, message32);
+    }
+
+    /// <summary>A form's handle is its inner window: the titled top window that holds it is the one the manager stacks.</summary>
+    static nint TitledAbove(nint window)
+    {
+        nint root = XDefaultRootWindow(_display);
+        while (TitleOf(_display, window) is null && XQueryTree(_display, window, out _, out nint parent, out nint children, out _) != 0)
+        {
+            if (children != 0) XFree(children);
+            if (parent == 0 || parent == root) break;
+            window = parent;
+        }
+        return window;
+    }
+
+    static readonly HashSet<nint> Redirected = [];
+
     /// <summary>Draws the window's own pixels into a device context of a bitmap, as PrintWindow does.</summary>
     public static bool Print(nint window, nint deviceContext)
     {
@@ -123,6 +180,14 @@ static class NativeX11
         using var picture = new Bitmap(attributes.width, attributes.height, PixelFormat.Format32bppRgb);
         lock (Gate)
         {
+            // Redirected once through the Composite extension, the window keeps its own pixels
+            // while other windows cover it, so that XGetImage reads them and not the screen's.
+            if (Redirected.Add(window))
+            {
+                try { XCompositeRedirectWindow(_display, window, 0 /* CompositeRedirectAutomatic */); }
+                catch (DllNotFoundException) { }
+                XSync(_display, false);
+            }
             nint image = XGetImage(_display, window, 0, 0, (uint)attributes.width, (uint)attributes.height, ~0UL, 2 /* ZPixmap */);
             if (image == 0) return false;
             try
@@ -193,4 +258,8 @@ static class NativeX11
     [DllImport(X)] static extern int XGetWindowAttributes(nint display, nint window, ref XWindowAttributes attributes);
     [DllImport(X)] static extern bool XTranslateCoordinates(nint display, nint source, nint destination, int x, int y, out int destinationX, out int destinationY, out nint child);
     [DllImport(X)] static extern nint XSetErrorHandler(ErrorHandler handler);
+    [DllImport(X)] static extern int XSendEvent(nint display, nint window, bool propagate, long mask, long[] message);
+    [DllImport(X)] static extern int XFlush(nint display);
+    [DllImport(X)] static extern int XSync(nint display, bool discard);
+    [DllImport("libXcomposite.so.1")] static extern void XCompositeRedirectWindow(nint display, nint window, int update);
 }

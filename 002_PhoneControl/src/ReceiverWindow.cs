@@ -4,8 +4,11 @@ namespace PhoneControl;
 
 /// <summary>
 /// The receiver's own video window, kept behind this program's window while the owner wants it
-/// hidden: its taskbar button is taken away while hidden and given back on exit. When the picture
-/// freezes while hidden, hiding stops; the second time, for the rest of the run.
+/// hidden: its place is saved, it is moved and sized to the picture's part of this window directly
+/// under it, follows it, and its taskbar button is taken away. It is put back at its saved place
+/// when this window is minimised, hiding is turned off, the picture freezes or the program closes.
+/// When the picture freezes while hidden, hiding stops; the second time, for the rest of the run.
+/// A window that does not take the size it is given is left where it is for the rest of the run.
 /// </summary>
 sealed class ReceiverWindow
 {
@@ -20,6 +23,12 @@ sealed class ReceiverWindow
     int _freezes;
     bool _offForRun;
     string _note = string.Empty;
+    /// <summary>Where the window stood before it was hidden; empty when nothing is to be put back.</summary>
+    Rectangle _saved;
+    /// <summary>Where it was last put, and when; proved once it was seen there.</summary>
+    Rectangle _placed;
+    long _placedAt;
+    bool _proved;
 
     public ReceiverWindow(Action<string> log, Settings settings)
     {
@@ -50,6 +59,7 @@ sealed class ReceiverWindow
             _window = window;
             _foundAt = Environment.TickCount64;
             _hidden = false;
+            _saved = Rectangle.Empty;
         }
         Appeared?.Invoke(window, _foundAt);
         Reassert();
@@ -61,11 +71,13 @@ sealed class ReceiverWindow
         {
             _window = 0;
             _hidden = false;
+            _saved = Rectangle.Empty;
         }
     }
 
     public void Observe(nint window, bool grabbed, bool black, bool changed)
     {
+        CheckPlace();
         if (!changed) return;
         PictureChanged?.Invoke(Environment.TickCount64);
         lock (_gate)
@@ -77,7 +89,14 @@ sealed class ReceiverWindow
 
     public void SetHost(HostPlace place)
     {
-        lock (_gate) _host = place;
+        bool hidden;
+        lock (_gate)
+        {
+            _host = place;
+            hidden = _hidden;
+        }
+        if (hidden && place.Hollow) Show("this window is minimised or hidden");
+        else if (hidden) Place();
         Reassert();
     }
 
@@ -93,6 +112,9 @@ sealed class ReceiverWindow
             window = _window;
             foundAt = _foundAt;
         }
+        Native.GetWindowRect(window, out Native.RECT saved);
+        lock (_gate) _saved = Rectangle.FromLTRB(saved.Left, saved.Top, saved.Right, saved.Bottom);
+        Place();
         TaskbarButton?.Invoke(window, false, false);
         _log($"[rwin ] the receiver's video window 0x{(long)window:X} is kept behind this window");
         HiddenNow?.Invoke(window, foundAt);
@@ -126,15 +148,74 @@ sealed class ReceiverWindow
 
     public void RestoreForExit() => Show("the program closes", wait: true);
 
+    /// <summary>Moves and sizes the hidden window to the picture's part of this window, directly under it, without activating it.</summary>
+    void Place()
+    {
+        nint window;
+        HostPlace host;
+        lock (_gate)
+        {
+            if (!_hidden || _host.Picture.IsEmpty) return;
+            window = _window;
+            host = _host;
+            _placed = host.Picture;
+            _placedAt = Environment.TickCount64;
+            _proved = false;
+        }
+        Rectangle place = host.Picture;
+        // SWP_NOACTIVATE | SWP_NOOWNERZORDER; inserted after the host, that is, under it.
+        Native.SetWindowPos(window, host.Window, place.X, place.Y, place.Width, place.Height, 0x10 | 0x200);
+    }
+
+    /// <summary>
+    /// Seen where it was put, the hiding is proved; after 2 s elsewhere it is put there again, and
+    /// at another size it stops being hidden for the rest of the run.
+    /// </summary>
+    void CheckPlace()
+    {
+        nint window;
+        Rectangle placed;
+        lock (_gate)
+        {
+            if (!_hidden || _proved || _placed.IsEmpty) return;
+            window = _window;
+            placed = _placed;
+        }
+        if (!Native.GetWindowRect(window, out Native.RECT now)) return;
+        Rectangle stands = Rectangle.FromLTRB(now.Left, now.Top, now.Right, now.Bottom);
+        lock (_gate)
+        {
+            if (stands == placed) _proved = true;
+            if (_proved || Environment.TickCount64 - _placedAt < 2000) return;
+            if (stands.Size == placed.Size)
+            {
+                _placedAt = Environment.TickCount64;
+            }
+            else
+            {
+                _offForRun = true;
+                _note = DoesNotFitNote;
+            }
+        }
+        if (stands.Size == placed.Size) Place();
+        else Show($"the window does not take the size it was given ({placed.Width}x{placed.Height}; it stays {stands.Width}x{stands.Height})");
+    }
+
     void Show(string why, bool wait = false)
     {
         nint window;
+        Rectangle saved;
         lock (_gate)
         {
             if (!_hidden) return;
             _hidden = false;
             window = _window;
+            saved = _saved;
+            _saved = _placed = Rectangle.Empty;
+            _proved = false;
         }
+        // SWP_NOZORDER | SWP_NOACTIVATE: back at its place and size, where it stands in the order.
+        if (!saved.IsEmpty) Native.SetWindowPos(window, 0, saved.X, saved.Y, saved.Width, saved.Height, 0x4 | 0x10);
         TaskbarButton?.Invoke(window, true, wait);
         _log($"[rwin ] the receiver's video window is shown again: {why}");
     }
@@ -144,8 +225,9 @@ sealed class ReceiverWindow
         lock (_gate)
         {
             Rectangle place = _host.Picture;
+            int[] saved = _saved.IsEmpty ? [] : [_saved.X, _saved.Y, _saved.Width, _saved.Height];
             return new ReceiverWindowStatus(_settings.HideReceiverWindowStored ? (On ? "on" : "off") : "default", On, _hidden,
-                _hidden && !_frozen, [], [place.X, place.Y, place.Width, place.Height], _frozen, _note, _offForRun);
+                _hidden && _proved, saved, [place.X, place.Y, place.Width, place.Height], _frozen, _note, _offForRun);
         }
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in for the UxPlay AirPlay receiver, a host program that is not rebuilt here. It listens on
 // the AirPlay port and shows a window titled as the receiver's video window, with a picture that
 // changes every half second, so that PhoneControl finds, grabs and counts it. The phone is
-// stood for by two connections of its own to the port.
+// stood for by two connections of its own to the port. The phone's screen keeps its shape inside
+// the window, as a video does, whatever size the window is given. Settings: UXPLAY_PHONE=off
+// leaves the phone out; UXPLAY_PHONE_LEAVES=N closes its connections after N seconds while the
+// receiver keeps running; UXPLAY_FRAME_SECONDS=N changes the picture only every N seconds.
 using System;
 using System.Drawing;
 using System.Net;
@@ -24,22 +27,44 @@ static class Program
             for (int i = 0; i < 2; i++) lock (Connections) Connections.Add(new TcpClient("127.0.0.1", 7000));
 
         int frame = 0;
-        var window = new Form { Text = "AirPlay Video Stream", ClientSize = new Size(390, 844), BackColor = Color.Black };
+        var window = new Form { Text = "AirPlay Video Stream", ClientSize = new Size(430, 884), BackColor = Color.Black };
+        window.Resize += (_, _) => window.Invalidate();
         window.Paint += (_, e) =>
         {
-            var screen = new Rectangle(20, 20, window.ClientSize.Width - 40, window.ClientSize.Height - 40);
+            // The phone's 390 by 844 screen, as large as fits 20 pixels inside the window.
+            double scale = Math.Min((window.ClientSize.Width - 40) / 390.0, (window.ClientSize.Height - 40) / 844.0);
+            var size = new Size((int)(390 * scale), (int)(844 * scale));
+            if (size.Width < 60) return;
+            var screen = new Rectangle((window.ClientSize.Width - size.Width) / 2, (window.ClientSize.Height - size.Height) / 2, size.Width, size.Height);
             e.Graphics.FillRectangle(Brushes.SteelBlue, screen);
             e.Graphics.FillEllipse(Brushes.Orange, screen.Left + frame * 17 % (screen.Width - 60), screen.Top + 100, 60, 60);
             e.Graphics.DrawString("Frame " + frame, SystemFonts.DefaultFont, Brushes.White, screen.Left + 10, screen.Top + 10);
         };
         // Set on its own top-level window before it is mapped: a window manager puts its frame above it once it is shown.
         if (Environment.OSVersion.Platform == PlatformID.Unix) window.HandleCreated += (_, _) => TellProcessId(window.Handle);
-        var timer = new Timer { Interval = 500 };
+        var timer = new Timer { Interval = Seconds("UXPLAY_FRAME_SECONDS") is int every ? every * 1000 : 500 };
         timer.Tick += (_, _) => { frame += 1; window.Invalidate(); };
         timer.Start();
+        if (Seconds("UXPLAY_PHONE_LEAVES") is int leaves)
+        {
+            var leave = new Timer { Interval = leaves * 1000 };
+            leave.Tick += (_, _) =>
+            {
+                leave.Stop();
+                lock (Connections)
+                {
+                    foreach (TcpClient connection in Connections) connection.Close();
+                    Connections.Clear();
+                }
+            };
+            leave.Start();
+        }
         Application.Run(window);
         listener.Stop();
     }
+
+    static int? Seconds(string setting) =>
+        int.TryParse(Environment.GetEnvironmentVariable(setting), out int seconds) && seconds > 0 ? seconds : null;
 
     /// <summary>Sets _NET_WM_PID on the X11 top-level window, as a receiver's toolkit does.</summary>
     static void TellProcessId(IntPtr window)
