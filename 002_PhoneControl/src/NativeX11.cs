@@ -171,8 +171,6 @@ static class NativeX11
         return window;
     }
 
-    static readonly HashSet<nint> Redirected = [];
-
     /// <summary>Draws the window's own pixels into a device context of a bitmap, as PrintWindow does.</summary>
     public static bool Print(nint window, nint deviceContext)
     {
@@ -180,14 +178,13 @@ static class NativeX11
         using var picture = new Bitmap(attributes.width, attributes.height, PixelFormat.Format32bppRgb);
         lock (Gate)
         {
-            // Redirected once through the Composite extension, the window keeps its own pixels
-            // while other windows cover it, so that XGetImage reads them and not the screen's.
-            if (Redirected.Add(window))
-            {
-                try { XCompositeRedirectWindow(_display, window, 0 /* CompositeRedirectAutomatic */); }
-                catch (DllNotFoundException) { }
-                XSync(_display, false);
-            }
+            // Redirected through the Composite extension, the window keeps its own pixels while
+            // other windows cover it, so that XGetImage reads them and not the screen's. A window
+            // that is redirected already answers with an error, which is ignored; a new window of
+            // a restarted receiver may come with the same id.
+            try { XCompositeRedirectWindow(_display, window, 0 /* CompositeRedirectAutomatic */); }
+            catch (DllNotFoundException) { }
+            XSync(_display, false);
             nint image = XGetImage(_display, window, 0, 0, (uint)attributes.width, (uint)attributes.height, ~0UL, 2 /* ZPixmap */);
             if (image == 0) return false;
             try

@@ -360,7 +360,9 @@ public sealed class ScreenGrabber : IDisposable
                     // height; anything under 32 pixels falls through to "no-window".
                     int width = client.Right, height = client.Bottom;
                     // The working bitmap is reused and only rebuilt when the size changes; the
-                    // crop is reset because the old rectangle may no longer fit.
+                    // crop is reset because the old rectangle may no longer fit. A window that was
+                    // only resized shows no new picture.
+                    bool resized = bitmap != null && (bitmap.Width != width || bitmap.Height != height);
                     if (bitmap == null || bitmap.Width != width || bitmap.Height != height)
                     {
                         bitmap?.Dispose();
@@ -424,7 +426,7 @@ public sealed class ScreenGrabber : IDisposable
 
                     // The hash covers the whole bitmap, so a change outside the crop also counts
                     // as a new picture.
-                    bool changed = hash != lastHash;
+                    bool changed = hash != lastHash && !resized;
                     if (changed)
                     {
                         Interlocked.Exchange(ref _lastChange, Environment.TickCount64);

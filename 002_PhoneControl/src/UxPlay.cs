@@ -37,9 +37,10 @@ static class UxPlay
     public static bool RunningOneIsOurs() => StartedByThisProgram is not null;
 
     /// <summary>Starts the receiver unless one runs; null when it runs, else what went wrong.</summary>
-    public static string? EnsureRunning()
+    public static string? EnsureRunning() => IsRunning() ? null : Start();
+
+    static string? Start()
     {
-        if (IsRunning()) return null;
         try
         {
             string path = ProgramPath;
@@ -58,7 +59,11 @@ static class UxPlay
         }
     }
 
-    /// <summary>Stops every running receiver and starts one; null on success.</summary>
+    /// <summary>
+    /// Stops every running receiver and starts one; null on success. A stopped receiver that this
+    /// program did not start stays listed until its parent reaps it, so the new one is started
+    /// without asking whether one runs.
+    /// </summary>
     public static string? Restart()
     {
         foreach (Process process in Running())
@@ -66,7 +71,7 @@ static class UxPlay
             try { process.Kill(); process.WaitForExit(3000); }
             catch (Exception ex) { return ex.Message; }
         }
-        return EnsureRunning();
+        return Start();
     }
 
     /// <summary>Stops the receiver only if this program started it; says what was done, for the log.</summary>

@@ -1,10 +1,10 @@
 // Stand-in for the UxPlay AirPlay receiver, a host program that is not rebuilt here. It listens on
 // the AirPlay port and shows a window titled as the receiver's video window, with a picture that
 // changes every half second, so that PhoneControl finds, grabs and counts it. The phone is
-// stood for by two connections of its own to the port. The phone's screen keeps its shape inside
+// stood for by two connections of its own to the port, opened 4 s after the window shows. The phone's screen keeps its shape inside
 // the window, as a video does, whatever size the window is given. Settings: UXPLAY_PHONE=off
-// leaves the phone out; UXPLAY_PHONE_LEAVES=N closes its connections after N seconds while the
-// receiver keeps running; UXPLAY_FRAME_SECONDS=N changes the picture only every N seconds.
+// leaves the phone out; UXPLAY_PHONE_LEAVES=N closes its connections N seconds after they opened, while the
+// receiver keeps running with its last picture; UXPLAY_FRAME_SECONDS=N changes the picture only every N seconds.
 using System;
 using System.Drawing;
 using System.Net;
@@ -22,9 +22,6 @@ static class Program
         var listener = new TcpListener(IPAddress.Any, 7000);
         listener.Start();
         listener.BeginAcceptTcpClient(Accept, listener);
-        // The phone's mirroring session: a control and a video connection to the AirPlay port, unless UXPLAY_PHONE=off.
-        if (Environment.GetEnvironmentVariable("UXPLAY_PHONE") != "off")
-            for (int i = 0; i < 2; i++) lock (Connections) Connections.Add(new TcpClient("127.0.0.1", 7000));
 
         int frame = 0;
         var window = new Form { Text = "AirPlay Video Stream", ClientSize = new Size(430, 884), BackColor = Color.Black };
@@ -45,19 +42,31 @@ static class Program
         var timer = new Timer { Interval = Seconds("UXPLAY_FRAME_SECONDS") is int every ? every * 1000 : 500 };
         timer.Tick += (_, _) => { frame += 1; window.Invalidate(); };
         timer.Start();
+        Timer? leave = null;
+        // The phone's mirroring session, 4 s after the window shows: a control and a video connection
+        // to the AirPlay port, unless UXPLAY_PHONE=off.
+        var join = new Timer { Interval = 4000 };
+        join.Tick += (_, _) =>
+        {
+            join.Stop();
+            for (int i = 0; i < 2; i++) lock (Connections) Connections.Add(new TcpClient("127.0.0.1", 7000));
+            leave?.Start();
+        };
+        if (Environment.GetEnvironmentVariable("UXPLAY_PHONE") != "off") window.Shown += (_, _) => join.Start();
         if (Seconds("UXPLAY_PHONE_LEAVES") is int leaves)
         {
-            var leave = new Timer { Interval = leaves * 1000 };
+            leave = new Timer { Interval = leaves * 1000 };
             leave.Tick += (_, _) =>
             {
                 leave.Stop();
+                // No phone, no new video: the last picture stays.
+                timer.Stop();
                 lock (Connections)
                 {
                     foreach (TcpClient connection in Connections) connection.Close();
                     Connections.Clear();
                 }
             };
-            leave.Start();
         }
         Application.Run(window);
         listener.Stop();
