@@ -2178,7 +2178,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
                 // screen coordinates as signed 16-bit values, negative on screens left of or above
                 // the main one.
                 short steps = (short)((m.WParam.ToInt64() >> 16) & 0xFFFF);
-                long where = m.LParam.ToInt64();
+                long where = Native.WheelLParam(m.LParam.ToInt64());
                 Point onScreen = new Point((short)(where & 0xFFFF), (short)((where >> 16) & 0xFFFF));
                 return WheelTurned(onScreen, steps);
             }
