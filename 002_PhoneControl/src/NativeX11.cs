@@ -127,7 +127,10 @@ static class NativeX11
         {
             if (Display() == 0) return;
             Tell(window, "_NET_MOVERESIZE_WINDOW", 10 | 0xF << 8 | 2 << 12, place.X, place.Y, place.Width, place.Height);
-            if (below != 0) Tell(window, "_NET_RESTACK_WINDOW", 2, TitledAbove(below), 1 /* Below */);
+            // The manager is asked to stack only under a window it shows: one that is not mapped
+            // yet is none of its clients (openbox ends on such a request).
+            nint sibling = below != 0 ? TitledAbove(below) : 0;
+            if (sibling != 0 && Visible(sibling)) Tell(window, "_NET_RESTACK_WINDOW", 2, sibling, 1 /* Below */);
             XFlush(_display);
         }
     }

@@ -112,8 +112,15 @@ sealed class ReceiverWindow
             window = _window;
             foundAt = _foundAt;
         }
-        Native.GetWindowRect(window, out Native.RECT saved);
-        lock (_gate) _saved = Rectangle.FromLTRB(saved.Left, saved.Top, saved.Right, saved.Bottom);
+        Native.GetWindowRect(window, out Native.RECT now);
+        Rectangle saved = Rectangle.FromLTRB(now.Left, now.Top, now.Right, now.Bottom);
+        // A place stored for this same window by a run that ended without putting it back is
+        // where it belongs; otherwise its place now is stored, in case this run ends so.
+        if (_settings.TryGetMovedWindow(out long moved, out int x, out int y, out int width, out int height) && moved == window)
+            saved = new Rectangle(x, y, width > 0 ? width : saved.Width, height > 0 ? height : saved.Height);
+        else
+            _settings.SetMovedWindow(window, saved.X, saved.Y, saved.Width, saved.Height);
+        lock (_gate) _saved = saved;
         Place();
         TaskbarButton?.Invoke(window, false, false);
         _log($"[rwin ] the receiver's video window 0x{(long)window:X} is kept behind this window");
@@ -216,6 +223,7 @@ sealed class ReceiverWindow
         }
         // SWP_NOZORDER | SWP_NOACTIVATE: back at its place and size, where it stands in the order.
         if (!saved.IsEmpty) Native.SetWindowPos(window, 0, saved.X, saved.Y, saved.Width, saved.Height, 0x4 | 0x10);
+        _settings.ClearMovedWindow();
         TaskbarButton?.Invoke(window, true, wait);
         _log($"[rwin ] the receiver's video window is shown again: {why}");
     }
