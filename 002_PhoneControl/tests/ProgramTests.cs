@@ -1,0 +1,169 @@
+using System.Diagnostics;
+using System.Net.Http;
+
+namespace PhoneControl.Tests;
+
+/// <summary>The jobs of a running PhoneControl, driven as its user drives it.</summary>
+public sealed class ProgramTests(App app) : IClassFixture<App>
+{
+    [Fact]
+    public void StatusAnswersThisComputerOnly()
+    {
+        (int code, string body) = app.Get("127.0.0.1");
+        Assert.Equal(200, code);
+        Assert.Contains("\"version\":\"3.3\"", body);
+        Assert.Equal(200, app.Get("localhost").Code);
+        Assert.Equal(403, app.Get("phone.example").Code);
+        Assert.Equal(403, app.Get("127.0.0.1", origin: "http://phone.example").Code);
+        Assert.Equal(403, app.Get("127.0.0.1", method: HttpMethod.Post).Code);
+    }
+
+    [Fact]
+    public void ReceiverPictureIsGrabbed()
+    {
+        var screen = app.Status()!.Value.GetProperty("screen");
+        Assert.Equal("ok", screen.GetProperty("state").GetString());
+        Assert.True(screen.GetProperty("uxPlayRunning").GetBoolean());
+        Assert.True(app.Ui.GetProperty("picture").GetProperty("shown").GetBoolean());
+        App.WaitFor(() => app.Status()!.Value.GetProperty("screen").GetProperty("fps").GetDouble() > 0);
+    }
+
+    [Fact]
+    public void KeysTypedAfterATapGoToThePhoneUntilEscape()
+    {
+        int seen = 0;
+        app.ReportsSince(ref seen);
+        app.ClickAt(app.PictureMiddle);
+        App.WaitFor(() => app.Ui.GetProperty("keyboardCaptured").GetBoolean());
+        App.Xdotool("type", "Hi 5");
+        App.Xdotool("key", "BackSpace", "Up", "Return");
+        string[] keys = app.ReportsSince(ref seen).Where(r => r.StartsWith("keyboard") && r != "keyboard 00 00 00 00 00 00 00 00").ToArray();
+        // Shift+H, i, Space, 5, BackSpace, Up, Enter.
+        Assert.Equal(new[] { "keyboard 02 00 00", "keyboard 02 00 0B", "keyboard 00 00 0B", "keyboard 00 00 0C", "keyboard 00 00 2C", "keyboard 00 00 22",
+                             "keyboard 00 00 2A", "keyboard 00 00 52", "keyboard 00 00 28" }, keys.Select(k => k.Substring(0, 17)));
+
+        App.Xdotool("key", "Escape");
+        App.WaitFor(() => !app.Ui.GetProperty("keyboardCaptured").GetBoolean());
+        App.Xdotool("type", "x");
+        Assert.DoesNotContain(app.ReportsSince(ref seen), r => r.StartsWith("keyboard"));
+    }
+
+    [Fact]
+    public void TapScrollAndHomeReachThePhone()
+    {
+        int seen = 0;
+        app.ReportsSince(ref seen);
+        app.ClickAt(app.PictureMiddle);
+        App.Xdotool("click", "5");
+        app.Click("home");
+        App.Xdotool("key", "Escape");
+        string[] reports = app.ReportsSince(ref seen);
+        // Down and up at the middle of the picture, in the phone's 0..32767 coordinates.
+        Assert.Contains(reports, r => r.StartsWith("absolute 01 ") && Math.Abs(int.Parse(r.Substring(15, 2) + r.Substring(12, 2), System.Globalization.NumberStyles.HexNumber) - 16384) < 400);
+        Assert.Contains(reports, r => r.StartsWith("mouse "));
+        Assert.Contains("consumer 04", reports);
+        Assert.Equal("consumer 00", reports.Last(r => r.StartsWith("consumer")));
+    }
+
+    [Fact]
+    public void MouseModeKeepsTheMouseUntilEscape()
+    {
+        app.Click("mode");
+        try
+        {
+            Assert.Equal("mouse", app.Ui.GetProperty("mode").GetString());
+            int seen = 0;
+            app.ReportsSince(ref seen);
+            app.ClickAt(app.PictureMiddle);
+            App.WaitFor(() => app.Ui.GetProperty("mouseCaptured").GetBoolean());
+            Thread.Sleep(1000);
+            var mouse = app.Ui.GetProperty("mouse");
+            Assert.True(mouse.GetProperty("taken").GetBoolean());
+            Assert.Equal(App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen")), App.Numbers(mouse.GetProperty("clip")));
+            app.ReportsSince(ref seen);
+            App.Xdotool("mousemove_relative", "30", "0");
+            App.Xdotool("click", "1");
+            App.Xdotool("click", "4");
+            string[] reports = app.ReportsSince(ref seen);
+            // 30 pixels at the speed of 0.6 are 18 steps to the right.
+            Assert.Contains("mouse 00 12 00 00", reports);
+            Assert.Contains(reports, r => r.StartsWith("absolute 01 "));
+            Assert.Contains("mouse 00 00 00 01", reports);
+            App.Xdotool("key", "Escape");
+            App.WaitFor(() => !app.Ui.GetProperty("mouseCaptured").GetBoolean());
+        }
+        finally
+        {
+            app.Click("mode");
+        }
+    }
+
+    [Fact]
+    public void ReceiverWindowIsKeptBehindThePictureAndPutBack()
+    {
+        nint receiver = NativeX11.Find(null, "AirPlay Video Stream");
+        var hiding = app.Ui.GetProperty("receiverWindow");
+        Assert.True(hiding.GetProperty("proved").GetBoolean());
+        int[] saved = App.Numbers(hiding.GetProperty("savedPlace"));
+        Assert.Equal(App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen")), Place(receiver));
+        Assert.Contains("[rwin ] the taskbar button of the receiver's video window was removed: the shell accepted the request", app.Log());
+
+        app.Click("receiver-window");
+        try
+        {
+            App.WaitFor(() => Place(receiver).SequenceEqual(saved));
+            Assert.False(app.Ui.GetProperty("receiverWindow").GetProperty("hidden").GetBoolean());
+        }
+        finally
+        {
+            app.Click("receiver-window");
+        }
+        App.WaitFor(() => app.Ui.GetProperty("receiverWindow").GetProperty("proved").GetBoolean());
+    }
+
+    static int[] Place(nint window)
+    {
+        Native.GetWindowRect(window, out Native.RECT rect);
+        return [rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top];
+    }
+
+    [Fact]
+    public void SecondStartBringsTheRunningWindowBack()
+    {
+        App.Xdotool("search", "--name", "Tapnaut iPhone", "windowminimize");
+        App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("state").GetString() == "minimized");
+        using Process second = App.Run("--service-port=8799", app.Reports);
+        Assert.True(second.WaitForExit(20000));
+        Assert.Equal(0, second.ExitCode);
+        Assert.Contains("[start] started a second time: the window that is already open was brought to the front", app.Log());
+        App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("state").GetString() == "normal");
+        Thread.Sleep(5000);
+        Assert.Equal("ok", app.Status()!.Value.GetProperty("screen").GetProperty("state").GetString());
+    }
+
+    [Fact]
+    public void SecondStartTellsWhenTheRunningCopyDoesNotAnswer()
+    {
+        int running = ProcessOf(app);
+        Signal("STOP", running);
+        try
+        {
+            using Process second = App.Run("--service-port=8799", app.Reports);
+            // Eight seconds of asking, then a message box that the person closes.
+            Assert.False(second.WaitForExit(7000));
+            App.WaitFor(() => Process.Start(new ProcessStartInfo("xdotool", "search --name \"^Galvinex iPhone$\"") { UseShellExecute = false, RedirectStandardOutput = true })!
+                .StandardOutput.ReadToEnd().Length > 0, 10);
+            App.Xdotool("key", "Return");
+            Assert.True(second.WaitForExit(10000));
+            Assert.Equal(1, second.ExitCode);
+        }
+        finally
+        {
+            Signal("CONT", running);
+        }
+    }
+
+    static int ProcessOf(App app) => int.Parse(System.Text.RegularExpressions.Regex.Match(app.Log(), @"started \(pid (\d+)").Groups[1].Value);
+
+    static void Signal(string signal, int process) => Process.Start("kill", $"-{signal} {process}")!.WaitForExit();
+}
