@@ -29,8 +29,16 @@ public sealed class App : IDisposable
         File.Delete(Path.Combine(DataFolder, "settings.txt"));
         _logFrom = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
         _process = Run(args, Reports);
-        if (wait) WaitFor(() => Status() is { } status && status.GetProperty("screen").GetProperty("state").GetString() == "ok"
-                                && status.GetProperty("screen").GetProperty("connections").GetInt32() == 2, 40);
+        try
+        {
+            if (wait) WaitFor(() => Status() is { } status && status.GetProperty("screen").GetProperty("state").GetString() == "ok"
+                                    && status.GetProperty("screen").GetProperty("connections").GetInt32() == 2, 40);
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     static string LogFile => Path.Combine(DataFolder, "log.txt");
@@ -153,11 +161,18 @@ public sealed class App : IDisposable
     {
         if (!_process.HasExited) _process.Kill();
         _process.WaitForExit(5000);
-        foreach (Process receiver in Process.GetProcessesByName("uxplay"))
+        StopReceivers();
+        File.Delete(Reports);
+    }
+
+    /// <summary>Stops every receiver stand-in and waits until none is listed.</summary>
+    public static void StopReceivers()
+    {
+        foreach (Process receiver in Process.GetProcesses().Where(p => p.ProcessName.Contains("uxplay")))
         {
             try { receiver.Kill(); }
             catch (InvalidOperationException) { }
         }
-        File.Delete(Reports);
+        WaitFor(() => !UxPlay.IsRunning());
     }
 }

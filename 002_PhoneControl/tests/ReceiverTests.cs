@@ -18,8 +18,8 @@ public sealed class ReceiverTests : IDisposable
     {
         // Started by a shell that never reaps it, as a receiver that was running before the program.
         using Process shell = Process.Start("sh", $"-c \"'{Receiver}' & exec sleep 60\"")!;
-        App.WaitFor(UxPlay.IsRunning);
-        int old = Process.GetProcessesByName("uxplay").Single().Id;
+        App.WaitFor(() => NativeX11.Find(null, "AirPlay Video Stream") != 0);
+        int old = Process.GetProcesses().Single(p => p.ProcessName.Contains("uxplay")).Id;
         try
         {
             Assert.Null(UxPlay.Restart());
@@ -66,11 +66,7 @@ public sealed class ReceiverTests : IDisposable
     public void Dispose()
     {
         UxPlay.StopWhatThisProgramStarted();
-        foreach (Process receiver in Process.GetProcessesByName("uxplay"))
-        {
-            try { receiver.Kill(); }
-            catch (InvalidOperationException) { }
-        }
+        App.StopReceivers();
         Environment.SetEnvironmentVariable("UXPLAY_PHONE", null);
     }
 }
