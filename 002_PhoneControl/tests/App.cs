@@ -168,11 +168,17 @@ public sealed class App : IDisposable
     /// <summary>Stops every receiver stand-in and waits until none is listed.</summary>
     public static void StopReceivers()
     {
-        foreach (Process receiver in Process.GetProcesses().Where(p => p.ProcessName.Contains("uxplay")))
+        foreach (Process receiver in Receivers())
         {
             try { receiver.Kill(); }
             catch (InvalidOperationException) { }
         }
         WaitFor(() => !UxPlay.IsRunning());
     }
+
+    public static Process[] Receivers() => Process.GetProcesses().Where(p =>
+    {
+        try { return p.ProcessName.Contains("uxplay"); }
+        catch (InvalidOperationException) { return false; }
+    }).ToArray();
 }

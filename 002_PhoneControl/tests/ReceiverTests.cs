@@ -19,7 +19,7 @@ public sealed class ReceiverTests : IDisposable
         // Started by a shell that never reaps it, as a receiver that was running before the program.
         using Process shell = Process.Start("sh", $"-c \"'{Receiver}' & exec sleep 60\"")!;
         App.WaitFor(() => NativeX11.Find(null, "AirPlay Video Stream") != 0);
-        int old = Process.GetProcesses().Single(p => p.ProcessName.Contains("uxplay")).Id;
+        int old = App.Receivers().Single().Id;
         try
         {
             Assert.Null(UxPlay.Restart());
