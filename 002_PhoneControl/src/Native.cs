@@ -113,6 +113,10 @@ static class Native
         return (info & 0xFFFF) | (scan << 16) | (info & 0x80000000L);
     }
 
+    // The Linux key codes off the main block, and the set-1 codes that Windows gives them with the extended flag.
+    static readonly int[] LinuxExtended = [96, 97, 98, 100, 102, 103, 104, 105, 106, 107, 108, 109, 110, 111, 125, 126, 127];
+    static readonly int[] ExtendedScan = [0x1C, 0x1D, 0x35, 0x38, 0x47, 0x48, 0x49, 0x4B, 0x4D, 0x4F, 0x50, 0x51, 0x52, 0x53, 0x5B, 0x5C, 0x5D];
+
     /// <summary>
     /// A wheel message's lParam as Windows gives it, the pointer's place on the screen; Mono gives
     /// it in the coordinates of the window under the pointer.
@@ -123,9 +127,6 @@ static class Native
         Point pointer = Cursor.Position;
         return (pointer.Y & 0xFFFF) << 16 | (pointer.X & 0xFFFF);
     }
-
-    static readonly int[] LinuxExtended = [96, 97, 98, 100, 102, 103, 104, 105, 106, 107, 108, 109, 110, 111, 125, 126, 127];
-    static readonly int[] ExtendedScan = [0x1C, 0x1D, 0x35, 0x38, 0x47, 0x48, 0x49, 0x4B, 0x4D, 0x4F, 0x50, 0x51, 0x52, 0x53, 0x5B, 0x5C, 0x5D];
 
     public static nint FindWindow(string? className, string? title) =>
         OnWindows ? W.FindWindow(className, title) : NativeX11.Find(className, title);

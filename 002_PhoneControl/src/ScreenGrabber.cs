@@ -363,7 +363,7 @@ public sealed class ScreenGrabber : IDisposable
                     // crop is reset because the old rectangle may no longer fit. A window that was
                     // only resized shows no new picture.
                     bool resized = bitmap != null && (bitmap.Width != width || bitmap.Height != height);
-                    if (bitmap == null || bitmap.Width != width || bitmap.Height != height)
+                    if (bitmap == null || resized)
                     {
                         bitmap?.Dispose();
                         bitmap = new Bitmap(width, height, PixelFormat.Format32bppRgb);
