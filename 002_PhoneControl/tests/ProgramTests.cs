@@ -151,10 +151,11 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
             using Process second = App.Run("--service-port=8799", app.Reports);
             // Eight seconds of asking, then a message box that the person closes.
             Assert.False(second.WaitForExit(7000));
-            App.WaitFor(() => Process.Start(new ProcessStartInfo("xdotool", "search --name \"^Galvinex iPhone$\"") { UseShellExecute = false, RedirectStandardOutput = true })!
-                .StandardOutput.ReadToEnd().Length > 0, 10);
-            App.Xdotool("key", "Return");
-            Assert.True(second.WaitForExit(10000));
+            App.WaitFor(() =>
+            {
+                App.Xdotool("search", "--name", "^Galvinex iPhone$", "windowactivate", "--sync", "key", "Return");
+                return second.WaitForExit(1000);
+            }, 15);
             Assert.Equal(1, second.ExitCode);
         }
         finally
