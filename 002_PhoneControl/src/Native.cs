@@ -26,6 +26,9 @@ static class Native
         if (OnWindows) return W.SetForegroundWindow(window);
         if (Control.FromHandle(window) is not Form form) return false;
         form.Activate();
+        // Windows lets a window that was allowed the foreground (AllowSetForegroundWindow) take it;
+        // the window manager is asked as a pager asks.
+        NativeX11.Activate(window);
         return true;
     }
 

@@ -135,6 +135,20 @@ static class NativeX11
         }
     }
 
+    /// <summary>
+    /// Asks the window manager to bring the window to the front and give it the focus, as a pager
+    /// does: a request from the program itself may be refused to keep another window's focus.
+    /// </summary>
+    public static void Activate(nint window)
+    {
+        lock (Gate)
+        {
+            if (Display() == 0) return;
+            Tell(TitledAbove(window), "_NET_ACTIVE_WINDOW", 2, 0, 0);
+            XFlush(_display);
+        }
+    }
+
     /// <summary>Asks the window manager to leave the window's button off the taskbar, or to give it back.</summary>
     public static bool SkipTaskbar(nint window, bool skip)
     {

@@ -130,15 +130,15 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
     [Fact]
     public void SecondStartBringsTheRunningWindowBack()
     {
+        int[] picture = App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen"));
         App.Xdotool("search", "--name", "Tapnaut iPhone", "windowminimize");
         App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("state").GetString() == "minimized");
         using Process second = App.Run("--service-port=8799", app.Reports);
         Assert.True(second.WaitForExit(20000));
         Assert.Equal(0, second.ExitCode);
         Assert.Contains("[start] started a second time: the window that is already open was brought to the front", app.Log());
-        App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("state").GetString() == "normal");
-        Thread.Sleep(5000);
-        Assert.Equal("ok", app.Status()!.Value.GetProperty("screen").GetProperty("state").GetString());
+        App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("active").GetBoolean()
+                          && App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen")).SequenceEqual(picture));
     }
 
     [Fact]
