@@ -198,10 +198,10 @@ static class NativeX11
             // Redirected through the Composite extension, the window keeps its own pixels while
             // other windows cover it, so that XGetImage reads them and not the screen's. A window
             // that is redirected already answers with an error, which is ignored; a new window of
-            // a restarted receiver may come with the same id.
+            // a restarted receiver may come with the same id. The server takes the requests in
+            // order, so XGetImage below comes after the redirection.
             try { XCompositeRedirectWindow(_display, window, 0 /* CompositeRedirectAutomatic */); }
             catch (DllNotFoundException) { }
-            XSync(_display, false);
             nint image = XGetImage(_display, window, 0, 0, (uint)attributes.width, (uint)attributes.height, ~0UL, 2 /* ZPixmap */);
             if (image == 0) return false;
             try
@@ -274,6 +274,5 @@ static class NativeX11
     [DllImport(X)] static extern nint XSetErrorHandler(ErrorHandler handler);
     [DllImport(X)] static extern int XSendEvent(nint display, nint window, bool propagate, long mask, long[] message);
     [DllImport(X)] static extern int XFlush(nint display);
-    [DllImport(X)] static extern int XSync(nint display, bool discard);
     [DllImport("libXcomposite.so.1")] static extern void XCompositeRedirectWindow(nint display, nint window, int update);
 }

@@ -148,11 +148,14 @@ public sealed class App : IDisposable
 
     public JsonElement Control(string name) => Ui.GetProperty("controls").EnumerateArray().First(c => c.GetProperty("name").GetString() == name);
 
+    /// <summary>The picture's place on the screen: x, y, width, height.</summary>
+    public int[] Picture => Numbers(Ui.GetProperty("picture").GetProperty("rectOnScreen"));
+
     public Point PictureMiddle
     {
         get
         {
-            int[] picture = Numbers(Ui.GetProperty("picture").GetProperty("rectOnScreen"));
+            int[] picture = Picture;
             return new Point(picture[0] + picture[2] / 2, picture[1] + picture[3] / 2);
         }
     }

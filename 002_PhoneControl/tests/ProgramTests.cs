@@ -79,7 +79,7 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
             Thread.Sleep(1000);
             var mouse = app.Ui.GetProperty("mouse");
             Assert.True(mouse.GetProperty("taken").GetBoolean());
-            Assert.Equal(App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen")), App.Numbers(mouse.GetProperty("clip")));
+            Assert.Equal(app.Picture, App.Numbers(mouse.GetProperty("clip")));
             app.ReportsSince(ref seen);
             App.Xdotool("mousemove_relative", "30", "0");
             App.Xdotool("click", "1");
@@ -105,7 +105,7 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
         var hiding = app.Ui.GetProperty("receiverWindow");
         Assert.True(hiding.GetProperty("proved").GetBoolean());
         int[] saved = App.Numbers(hiding.GetProperty("savedPlace"));
-        Assert.Equal(App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen")), Place(receiver));
+        Assert.Equal(app.Picture, Place(receiver));
         Assert.Contains("[rwin ] the taskbar button of the receiver's video window was removed: the shell accepted the request", app.Log());
 
         app.Click("receiver-window");
@@ -130,7 +130,7 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
     [Fact]
     public void SecondStartBringsTheRunningWindowBack()
     {
-        int[] picture = App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen"));
+        int[] picture = app.Picture;
         App.Xdotool("search", "--name", "Tapnaut iPhone", "windowminimize");
         App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("state").GetString() == "minimized");
         using Process second = App.Run("--service-port=8799", app.Reports);
@@ -138,7 +138,7 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
         Assert.Equal(0, second.ExitCode);
         Assert.Contains("[start] started a second time: the window that is already open was brought to the front", app.Log());
         App.WaitFor(() => app.Ui.GetProperty("window").GetProperty("active").GetBoolean()
-                          && App.Numbers(app.Ui.GetProperty("picture").GetProperty("rectOnScreen")).SequenceEqual(picture));
+                          && app.Picture.SequenceEqual(picture));
     }
 
     [Fact]

@@ -1,10 +1,11 @@
 // Stand-in for the UxPlay AirPlay receiver, a host program that is not rebuilt here. It listens on
 // the AirPlay port and shows a window titled as the receiver's video window, with a picture that
 // changes every half second, so that PhoneControl finds, grabs and counts it. The phone is
-// stood for by two connections of its own to the port, opened 4 s after the window shows. The phone's screen keeps its shape inside
-// the window, as a video does, whatever size the window is given. Settings: UXPLAY_PHONE=off
-// leaves the phone out; UXPLAY_PHONE_LEAVES=N closes its connections N seconds after they opened, while the
-// receiver keeps running with its last picture; UXPLAY_FRAME_SECONDS=N changes the picture only every N seconds.
+// stood for by two connections of its own to the port, opened 4 s after the window shows. The
+// phone's screen keeps its shape inside the window, as a video does, whatever size the window is
+// given. Settings: UXPLAY_PHONE=off leaves the phone out; UXPLAY_PHONE_LEAVES=N closes its
+// connections N seconds after they opened, while the receiver keeps running with its last picture;
+// UXPLAY_FRAME_SECONDS=N changes the picture only every N seconds.
 using System;
 using System.Drawing;
 using System.Net;
