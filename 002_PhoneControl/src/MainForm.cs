@@ -3064,6 +3064,9 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         _stillNow = still;
         _waitingNow = waiting;
 
+        _picture.CardAge = stopped && !waiting
+            ? Lang.F("Картинка не обновляется уже {0}.", new object[] { FormatAge(screen.StaleSeconds) })
+            : string.Empty;
         // With a stream, the card is the one over the picture, recomputed every pass; the rest of
         // the method builds the card shown instead of the picture.
         if (streaming && !waiting)
@@ -3078,9 +3081,6 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
 
         // The input is told the picture is gone.
         _input.PictureGone();
-        _picture.CardAge = stopped && !waiting
-            ? Lang.F("Картинка не обновляется уже {0}.", new object[] { FormatAge(screen.StaleSeconds) })
-            : string.Empty;
         if (screen.State != "no-stream")
         {
             _noStreamSince = 0;

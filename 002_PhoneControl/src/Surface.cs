@@ -33,4 +33,4 @@ interface IMeasured
 enum PointerButton { Left, Right, Middle, Other }
 
 /// <summary>What the phone's pointer did after presses were sent.</summary>
-enum PointerVerdict { Unknown, Answered, NotAnswered, NotAnsweredAlive, Alive, Dead }
+enum PointerVerdict { Unknown, Answered, NotAnswered, NotAnsweredAlive, Alive = NotAnsweredAlive, Dead = NotAnswered }

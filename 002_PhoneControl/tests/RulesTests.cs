@@ -94,19 +94,21 @@ public sealed class RulesTests
     }
 
     [Fact]
-    public void PressesGetTheirVerdicts()
+    public void PressVerdictsReachTheDiagnostics()
     {
+        Lang.Init("en");
         var answered = new PressWatch();
         answered.Pressed(1000);
         answered.Changed(1500);
-        Assert.Equal(PointerVerdict.Answered, answered.Get(10000).Verdict);
+        Assert.Equal("pointer ok (answered)", Pointer(answered.Get(10000)).Log);
 
         // Three presses with no new picture for six seconds: the phone does not answer.
         var dead = new PressWatch();
         foreach (long at in new long[] { 1000, 2000, 3000 }) dead.Pressed(at);
         Assert.False(dead.Get(6000).CardDue);
         PressState state = dead.Get(7100);
-        Assert.Equal((PointerVerdict.Dead, 3, true), (state.Verdict, state.Unanswered, state.CardDue));
+        Assert.True(state.CardDue);
+        Assert.Equal(("the phone does not respond to taps", "pointer YELLOW (3 presses not answered)"), (Pointer(state).Found, Pointer(state).Log));
         dead.Dismiss();
         Assert.False(dead.Get(7200).CardDue);
 
@@ -114,8 +116,12 @@ public sealed class RulesTests
         var alive = new PressWatch();
         foreach (long at in new long[] { 1000, 2000, 3000 }) alive.Pressed(at);
         alive.Changed(6500);
-        Assert.Equal(PointerVerdict.Alive, alive.Get(7100).Verdict);
+        Assert.Equal("not visible: turn on AssistiveTouch", Pointer(alive.Get(7100)).Found);
     }
+
+    /// <summary>Item 7 of the diagnostics for the press state, handed on as MainForm hands it.</summary>
+    static DiagLink Pointer(PressState presses) =>
+        Diagnostics.Judge(AllWell with { Pointer = presses.Verdict, PressesUnanswered = presses.Unanswered }).Links[6];
 
     static readonly DiagInput AllWell = new(true, 60, new NetworkFacts("cable", "eth0", 1, 0), 2, "ok", 0, 0, false, false, true, 0,
         false, false, false, false, true, false, "", "iPhone", false, PointerVerdict.Answered, 0);
