@@ -196,12 +196,17 @@ static class NativeX11
         lock (Gate)
         {
             // Redirected through the Composite extension, the window keeps its own pixels while
-            // other windows cover it, so that XGetImage reads them and not the screen's. A window
-            // that is redirected already answers with an error, which is ignored; a new window of
-            // a restarted receiver may come with the same id. The server takes the requests in
-            // order, so XGetImage below comes after the redirection.
-            try { XCompositeRedirectWindow(_display, window, 0 /* CompositeRedirectAutomatic */); }
-            catch (DllNotFoundException) { }
+            // other windows cover it, so that XGetImage reads them and not the screen's. The server
+            // keeps every redirection asked for, so each window is redirected once: this
+            // connection's event mask on it marks it (OwnerGrabButton asks for no events). A new
+            // window of a restarted receiver, also one with an old id, comes with no mask. The
+            // server takes the requests in order, so XGetImage below comes after the redirection.
+            if ((attributes.your_event_mask & OwnerGrabButtonMask) == 0)
+            {
+                XSelectInput(_display, window, OwnerGrabButtonMask);
+                try { XCompositeRedirectWindow(_display, window, 0 /* CompositeRedirectAutomatic */); }
+                catch (DllNotFoundException) { }
+            }
             nint image = XGetImage(_display, window, 0, 0, (uint)attributes.width, (uint)attributes.height, ~0UL, 2 /* ZPixmap */);
             if (image == 0) return false;
             try
@@ -235,6 +240,8 @@ static class NativeX11
             return XGetWindowAttributes(_display, window, ref attributes) != 0;
         }
     }
+
+    const long OwnerGrabButtonMask = 1 << 24;
 
     delegate int ErrorHandler(nint display, nint error);
     static readonly ErrorHandler IgnoreErrors = (_, _) => 0;
@@ -274,5 +281,6 @@ static class NativeX11
     [DllImport(X)] static extern nint XSetErrorHandler(ErrorHandler handler);
     [DllImport(X)] static extern int XSendEvent(nint display, nint window, bool propagate, long mask, long[] message);
     [DllImport(X)] static extern int XFlush(nint display);
+    [DllImport(X)] static extern int XSelectInput(nint display, nint window, long mask);
     [DllImport("libXcomposite.so.1")] static extern void XCompositeRedirectWindow(nint display, nint window, int update);
 }

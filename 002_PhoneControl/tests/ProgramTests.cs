@@ -121,6 +121,20 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
         App.WaitFor(() => app.Ui.GetProperty("receiverWindow").GetProperty("proved").GetBoolean());
     }
 
+    [Fact]
+    public void RestartedReceiverIsStillGrabbedBehindTheWindow()
+    {
+        // While the picture is alive, the button asks for a second press.
+        app.Click("restart-uxplay");
+        if (!app.Log().Contains("[uxplay] restart asked from the page")) app.Click("restart-uxplay");
+        App.WaitFor(() => app.Log().Contains("a picture of a new show arrived after the receiver's restart"), 30);
+        App.WaitFor(() => app.Ui.GetProperty("receiverWindow").GetProperty("proved").GetBoolean());
+        int version = app.Ui.GetProperty("picture").GetProperty("version").GetInt32();
+        App.WaitFor(() => app.Ui.GetProperty("picture").GetProperty("version").GetInt32() >= version + 3);
+        Assert.True(app.Ui.GetProperty("receiverWindow").GetProperty("hidden").GetBoolean());
+        App.WaitFor(() => app.Status()!.Value.GetProperty("screen").GetProperty("connections").GetInt32() == 2, 20);
+    }
+
     static int[] Place(nint window)
     {
         Native.GetWindowRect(window, out Native.RECT rect);
