@@ -73,6 +73,29 @@ internal static class Compat
     static void Subscribe(Form form, EventHandler handler) => form.DpiChanged += (sender, e) => handler(sender, e);
 
     /// <summary>
+    /// Form.InputLanguageChanged, which Mono's Windows Forms never raises; there a change of the
+    /// layout that Native reads (the X keyboard group) is noticed every 100 ms while the form lives.
+    /// </summary>
+    public static void WhenInputLanguageChanges(this Form form, EventHandler handler)
+    {
+        if (!OnMono)
+        {
+            form.InputLanguageChanged += (sender, e) => handler(sender, e);
+            return;
+        }
+        long layout = Native.KeyboardLayout();
+        var timer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
+        timer.Tick += (_, e) =>
+        {
+            long now = Native.KeyboardLayout();
+            if (now == layout) return;
+            layout = now;
+            handler(form, e);
+        };
+        form.Disposed += (_, _) => timer.Dispose();
+    }
+
+    /// <summary>
     /// ActiveControl = null, which Mono's Windows Forms ignores; there its field is cleared too, so
     /// that the form itself keeps the focus it is given, as on Windows.
     /// </summary>

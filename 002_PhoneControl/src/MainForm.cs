@@ -877,7 +877,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         _input.OwnLanguageKey = OwnLanguageKeyTyped;
         // A change counts only when this window is both active and the foreground window and has
         // been active for at least InUseMs.
-        InputLanguageChanged += (_, _) => WindowsLayoutChanged(InUse(_active && Native.GetForegroundWindow() == Handle, Environment.TickCount64 - _activatedAt));
+        this.WhenInputLanguageChanges((_, _) => WindowsLayoutChanged(InUse(_active && Native.GetForegroundWindow() == Handle, Environment.TickCount64 - _activatedAt)));
 
         // Everything that appears only on a condition starts hidden; the status passes show it
         // when needed.
@@ -1807,7 +1807,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
     /// The low 32 bits of the current layout handle, such as 0x04090409; the same form is stored,
     /// compared and shown in hexadecimal by Describe.
     /// </summary>
-    long WindowsLayout() => InputLanguage.CurrentInputLanguage.Handle.ToInt64() & 0xFFFFFFFFL;
+    long WindowsLayout() => Native.KeyboardLayout();
 
     /// <summary>The language of a keyboard layout as its upper-case two- or three-letter
     /// code, or empty when it has none.</summary>

@@ -39,6 +39,13 @@ static class Native
         return true;
     }
 
+    /// <summary>
+    /// The input layout as the low 32 bits of its handle. Mono's InputLanguage is one language with
+    /// no handle: off Windows the X keyboard group stands in, 1 for the first, as no handle is 0.
+    /// </summary>
+    public static long KeyboardLayout() =>
+        OnWindows ? InputLanguage.CurrentInputLanguage.Handle.ToInt64() & 0xFFFFFFFFL : NativeX11.KeyboardGroup() + 1;
+
     public static bool IsWindowArranged(nint window) => OnWindows && W.IsWindowArranged(window);
 
     public static bool AllowSetForegroundWindow(int processId) => OnWindows && W.AllowSetForegroundWindow(processId);

@@ -231,6 +231,13 @@ static class NativeX11
         return true;
     }
 
+    /// <summary>The X keyboard's group (0 to 3), which a desktop's layout switcher switches; 0 without a display.</summary>
+    public static int KeyboardGroup()
+    {
+        var state = new byte[32];
+        lock (Gate) return Display() != 0 && XkbGetState(_display, 0x100 /* XkbUseCoreKbd */, state) == 0 ? state[0] : 0;
+    }
+
     static bool Attributes(nint window, out XWindowAttributes attributes)
     {
         attributes = default;
@@ -282,5 +289,6 @@ static class NativeX11
     [DllImport(X)] static extern int XSendEvent(nint display, nint window, bool propagate, long mask, long[] message);
     [DllImport(X)] static extern int XFlush(nint display);
     [DllImport(X)] static extern int XSelectInput(nint display, nint window, long mask);
+    [DllImport(X)] static extern int XkbGetState(nint display, uint device, byte[] state);
     [DllImport("libXcomposite.so.1")] static extern void XCompositeRedirectWindow(nint display, nint window, int update);
 }

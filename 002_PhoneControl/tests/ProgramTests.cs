@@ -122,6 +122,50 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
     }
 
     [Fact]
+    public void PhoneKeyboardLanguageFollowsTheKeyboardLayout()
+    {
+        Process.Start("setxkbmap", "-layout us,ru")!.WaitForExit();
+        app.Click("follow-language");
+        try
+        {
+            var language = app.Ui.GetProperty("language");
+            Assert.True(language.GetProperty("followsWindows").GetBoolean());
+            int sent = language.GetProperty("sent").GetInt32();
+            string? layout = language.GetProperty("windowsLayout").GetString();
+            int seen = 0;
+            app.ReportsSince(ref seen);
+            Thread.Sleep(600);
+            // As a desktop's layout switcher does it, with the window in front and in use.
+            LockGroup(1);
+            App.WaitFor(() => app.Ui.GetProperty("language").GetProperty("sent").GetInt32() == sent + 1);
+            Thread.Sleep(1000);
+            language = app.Ui.GetProperty("language");
+            Assert.Equal(sent + 1, language.GetProperty("sent").GetInt32());
+            Assert.NotEqual(layout, language.GetProperty("windowsLayout").GetString());
+            Assert.True(language.GetProperty("inStep").GetBoolean());
+            // Control+Space, once.
+            Assert.Single(app.ReportsSince(ref seen), r => r.StartsWith("keyboard 01 00 2C"));
+        }
+        finally
+        {
+            app.Click("follow-language");
+            LockGroup(0);
+            Process.Start("setxkbmap", "-layout us")!.WaitForExit();
+        }
+    }
+
+    static void LockGroup(uint group)
+    {
+        nint display = XOpenDisplay(0);
+        XkbLockGroup(display, 0x100 /* XkbUseCoreKbd */, group);
+        XCloseDisplay(display);
+    }
+
+    [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern nint XOpenDisplay(nint name);
+    [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern bool XkbLockGroup(nint display, uint device, uint group);
+    [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(nint display);
+
+    [Fact]
     public void RestartedReceiverIsStillGrabbedBehindTheWindow()
     {
         // While the picture is alive, the button asks for a second press.
