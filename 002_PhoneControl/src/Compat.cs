@@ -46,7 +46,7 @@ internal static class Compat
         /// <summary>Per-monitor awareness on Windows 10 1703 and later; elsewhere nothing changes.</summary>
         public static bool SetHighDpiMode(HighDpiMode mode)
         {
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT || mode != HighDpiMode.PerMonitorV2) return false;
+            if (!Native.OnWindows || mode != HighDpiMode.PerMonitorV2) return false;
             try { return SetProcessDpiAwarenessContext(-4); }
             catch (EntryPointNotFoundException) { return false; }
         }

@@ -17,7 +17,7 @@ sealed class NamedMutex : IDisposable
 
     public NamedMutex(string name, out bool isFirst)
     {
-        if (NamedEvent.OnWindows)
+        if (Native.OnWindows)
         {
             _held = new Mutex(false, name, out isFirst);
             return;
@@ -58,7 +58,6 @@ sealed class NamedMutex : IDisposable
 /// <summary>A named auto-reset event, as new EventWaitHandle(false, EventResetMode.AutoReset, name).</summary>
 sealed class NamedEvent : IDisposable
 {
-    internal static readonly bool OnWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
     readonly EventWaitHandle _event;
     readonly string _path = string.Empty;
     readonly bool _owner;
@@ -66,12 +65,12 @@ sealed class NamedEvent : IDisposable
 
     internal static string PathOf(string name) => Path.Combine(Path.GetTempPath(), Environment.UserName + "." + name.Replace('\\', '.'));
 
-    public NamedEvent(string name) : this(name, OnWindows ? new EventWaitHandle(false, EventResetMode.AutoReset, name) : null, owner: true) { }
+    public NamedEvent(string name) : this(name, Native.OnWindows ? new EventWaitHandle(false, EventResetMode.AutoReset, name) : null, owner: true) { }
 
     NamedEvent(string name, EventWaitHandle? kernel, bool owner)
     {
         _event = kernel ?? new EventWaitHandle(false, EventResetMode.AutoReset);
-        if (OnWindows) return;
+        if (Native.OnWindows) return;
         _path = PathOf(name);
         _owner = owner;
         if (owner) File.WriteAllText(_path, Environment.ProcessId.ToString());
@@ -89,7 +88,7 @@ sealed class NamedEvent : IDisposable
     public static bool TryOpenExisting(string name, out NamedEvent opened)
     {
         opened = null!;
-        if (OnWindows)
+        if (Native.OnWindows)
         {
             if (!EventWaitHandle.TryOpenExisting(name, out EventWaitHandle? kernel)) return false;
             opened = new NamedEvent(name, kernel, owner: false);
@@ -104,14 +103,14 @@ sealed class NamedEvent : IDisposable
 
     public bool Set()
     {
-        if (OnWindows) return _event.Set();
+        if (Native.OnWindows) return _event.Set();
         File.WriteAllText(_path + ".set." + Environment.ProcessId, string.Empty);
         return true;
     }
 
     public bool Reset()
     {
-        if (!OnWindows) TakeSignals();
+        if (!Native.OnWindows) TakeSignals();
         return _event.Reset();
     }
 

@@ -9,7 +9,7 @@ namespace PhoneControl;
 /// </summary>
 static class Native
 {
-    static readonly bool OnWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+    internal static readonly bool OnWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
     [StructLayout(LayoutKind.Sequential)]
     public struct RECT { public int Left, Top, Right, Bottom; }

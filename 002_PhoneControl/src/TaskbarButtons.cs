@@ -11,7 +11,7 @@ static class TaskbarButtons
     /// </summary>
     public static string? Show(nint window, bool show)
     {
-        if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+        if (!Native.OnWindows)
             return NativeX11.SkipTaskbar(window, !show) ? null : "there is no X display to ask";
         try
         {

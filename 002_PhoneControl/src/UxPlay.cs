@@ -45,7 +45,7 @@ static class UxPlay
         {
             string path = ProgramPath;
             if (!File.Exists(path)) return Lang.F("Не найден приёмник: {0}", path);
-            ProcessStartInfo start = path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Environment.OSVersion.Platform != PlatformID.Win32NT
+            ProcessStartInfo start = path.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && !Native.OnWindows
                 ? new ProcessStartInfo("mono", "\"" + path + "\"")
                 : new ProcessStartInfo(path);
             start.UseShellExecute = false;
