@@ -176,7 +176,9 @@ public sealed class ProgramTests(App app) : IClassFixture<App>
         int version = app.Ui.GetProperty("picture").GetProperty("version").GetInt32();
         App.WaitFor(() => app.Ui.GetProperty("picture").GetProperty("version").GetInt32() >= version + 3);
         Assert.True(app.Ui.GetProperty("receiverWindow").GetProperty("hidden").GetBoolean());
-        App.WaitFor(() => app.Status()!.Value.GetProperty("screen").GetProperty("connections").GetInt32() == 2, 20);
+        // The phone is back and no card stands over the picture, as the next test finds it.
+        App.WaitFor(() => app.Status()!.Value.GetProperty("screen").GetProperty("connections").GetInt32() == 2
+                          && app.Ui.GetProperty("card").ValueKind == System.Text.Json.JsonValueKind.Null, 20);
     }
 
     static int[] Place(nint window)
