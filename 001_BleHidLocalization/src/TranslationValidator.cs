@@ -112,8 +112,8 @@ public static partial class TranslationValidator
     /// </summary>
     public static string? CheckText(string english, string text)
     {
-        // Sorting makes word order free but counts exact: a name used twice in English must also
-        // appear twice in the translation.
+        // Sorting makes word order free. Names gives each name once, so which names appear is
+        // compared, not how often.
         List<string> wanted = [.. Placeholders.Names(english).Order(StringComparer.Ordinal)];
         List<string> found = [.. Placeholders.Names(text).Order(StringComparer.Ordinal)];
         if (!wanted.SequenceEqual(found, StringComparer.Ordinal))

@@ -2427,6 +2427,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
             _hostTimer.Dispose();
             _frontTimer.Dispose();
             _languageTimer.Dispose();
+            _languageLightTimer.Dispose();
             _tips.Dispose();
             _input.Dispose();
         }

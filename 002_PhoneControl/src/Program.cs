@@ -84,6 +84,7 @@ static class Program
                 if (File.Exists(_logFile) && new FileInfo(_logFile).Length > 2 * 1024 * 1024) File.Delete(_logFile);
             }
             catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
 
             try
             {

@@ -95,6 +95,7 @@ internal sealed class NetworkWatch
                     catch (Exception) { /* no SSID for this adapter: the profile name will do */ }
                     // Falls back to the profile name, and to no name when both are blank.
                     if (string.IsNullOrWhiteSpace(ssid)) ssid = profile.ProfileName;
+                    _lastProblem = null;
                     return new NetworkFacts("wifi", string.IsNullOrWhiteSpace(ssid) ? null : ssid, listening, at);
                 }
                 cable = true;
