@@ -1804,8 +1804,9 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
     }
 
     /// <summary>
-    /// The low 32 bits of the current layout handle, such as 0x04090409; the same form is stored,
-    /// compared and shown in hexadecimal by Describe.
+    /// The low 32 bits of the current layout handle, such as 0x04090409 (off Windows the X keyboard
+    /// group + 1, see Native.KeyboardLayout); the same form is stored, compared and shown in
+    /// hexadecimal by Describe.
     /// </summary>
     long WindowsLayout() => Native.KeyboardLayout();
 
