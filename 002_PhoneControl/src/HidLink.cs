@@ -1188,7 +1188,7 @@ public sealed class HidLink : IAsyncDisposable
                 if (_pressed) await LiftAsync(peripheral, cancellation);
                 // Presses at the middle of the width, 200 units short of the 32767 maximum height.
                 await PressAtAsync(peripheral, 16383, 32567, cancellation);
-                var gripPt = ToPoints(0, 32767).Item2;
+                var gripPt = ToPoints(0, HidReports.AbsoluteMax).Item2;
                 // The goal is 40% of the screen height upwards: with aspect 2.17 the height is
                 // about 852.8 pt, so the drag travels about 341 pt.
                 var goalYPt = _estimateYPt - gripPt * 0.4;
@@ -1265,8 +1265,8 @@ public sealed class HidLink : IAsyncDisposable
     private async Task MoveAbsoluteAsync(BleHidPeripheral peripheral, int x, int y, CancellationToken cancellation)
     {
         // Clamped to the report range of 0 to 32767.
-        x = Math.Clamp(x, 0, 32767);
-        y = Math.Clamp(y, 0, 32767);
+        x = Math.Clamp(x, 0, HidReports.AbsoluteMax);
+        y = Math.Clamp(y, 0, HidReports.AbsoluteMax);
         if (x == _absX && y == _absY)
         {
             // The pointer is already there, unless relative reports have moved it since.
@@ -1286,8 +1286,8 @@ public sealed class HidLink : IAsyncDisposable
     /// <summary>Moves to a point, waits for the move to settle, and presses there.</summary>
     private async Task PressAtAsync(BleHidPeripheral peripheral, int x, int y, CancellationToken cancellation)
     {
-        x = Math.Clamp(x, 0, 32767);
-        y = Math.Clamp(y, 0, 32767);
+        x = Math.Clamp(x, 0, HidReports.AbsoluteMax);
+        y = Math.Clamp(y, 0, HidReports.AbsoluteMax);
 
         // Captured before the move, which clears _relativeSinceAbsolute.
         var cameFromUnknown = _absX < 0 || _relativeSinceAbsolute;
@@ -1415,7 +1415,7 @@ public sealed class HidLink : IAsyncDisposable
             startYPt = _scrollBacklogPt;
         }
         // The full screen height in points, for example 852.8 with aspect 2.17.
-        var screenHeightPt = ToPoints(0, 32767).Item2;
+        var screenHeightPt = ToPoints(0, HidReports.AbsoluteMax).Item2;
 
         // Keep the grip where the drag has room to travel.
         var (_, gripHeightPt) = ToPoints(gripX, gripY);
@@ -1508,7 +1508,7 @@ public sealed class HidLink : IAsyncDisposable
         var a = _screenAspect();
         if (a is not (> 0.3 and < 4)) a = 2.17;
         // Example: x=16383 gives about 196.5 pt; y=32767 with aspect 2.17 gives about 852.8 pt.
-        return (x * ScreenWidthPt / 32767, y * ScreenWidthPt * a / 32767);
+        return (x * ScreenWidthPt / HidReports.AbsoluteMax, y * ScreenWidthPt * a / HidReports.AbsoluteMax);
     }
 
     /// <summary>Units of one relative report, and the points they move the pointer by.</summary>

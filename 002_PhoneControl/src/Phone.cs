@@ -553,8 +553,8 @@ sealed class PhoneInput : IDisposable
         long now = Environment.TickCount64;
         // Entries 1500 ms or older are pruned first. Example: presses at 0 and 600 ms are sent,
         // one at 1200 is dropped and not recorded, and one at 1600 prunes the 0 entry and is sent.
-        _homeSent.RemoveAll(at => now - at >= 1500);
-        if (_homeSent.Count >= 2)
+        _homeSent.RemoveAll(at => now - at >= HomeSpanMs);
+        if (_homeSent.Count >= HomeMost)
         {
             _log("[tap ] home not sent: it would be the third within 1.5 s, and three quick presses of Home are the iPhone's accessibility shortcut (it can switch AssistiveTouch off)");
             return;

@@ -307,7 +307,7 @@ sealed class PictureView : Control
             var size = _grabber.PictureSize;
             // Uses the grabber's current size, which can differ from SourceSize, the size last
             // rendered; the timer repaints when they differ.
-            return size.Width <= 0 || size.Height <= 0 ? Rectangle.Empty : Fit(size, ClientSize, Look.S(this, 8));
+            return size.Width <= 0 || size.Height <= 0 ? Rectangle.Empty : Fit(size, ClientSize, EdgePixels);
         }
     }
 
@@ -464,7 +464,7 @@ sealed class PictureView : Control
         // No picture: the text gets the widest box the control has, not the picture's.
         if (!_showPicture)
         {
-            DrawTip(g, Rectangle.Inflate(ClientRectangle, -Look.S(this, 8), -Look.S(this, 8)));
+            DrawTip(g, Rectangle.Inflate(ClientRectangle, -EdgePixels, -EdgePixels));
             return;
         }
 
