@@ -66,7 +66,7 @@ public static partial class TranslationValidator
         {
             // Keys are looked up ordinally in the English table, so a key differing only in case
             // counts as unknown.
-            if (!english.TryGetValue(key, out string? native))
+            if (!english.TryGetValue(key, out string? source))
             {
                 warnings.Add(new TranslationProblem(key, "BleHid does not use this key (maybe from an older version), so it was ignored."));
                 continue;
@@ -81,7 +81,7 @@ public static partial class TranslationValidator
 
             // The comparison is ordinal, so a text differing from English only in case or spacing
             // is checked and can be accepted.
-            if (string.Equals(text, native, StringComparison.Ordinal))
+            if (string.Equals(text, source, StringComparison.Ordinal))
             {
                 // Left out on purpose: an entry that repeats English is only noise.
                 sameAsEnglish++;
@@ -89,7 +89,7 @@ public static partial class TranslationValidator
             }
 
             // CheckText runs last, only for texts that passed the three cheaper checks above.
-            string? problem = CheckText(native, text);
+            string? problem = CheckText(source, text);
             if (problem is not null)
             {
                 errors.Add(new TranslationProblem(key, problem));

@@ -74,49 +74,49 @@ internal static class Diagnostics
                 false, "receiver RED (not running)");
 
         // ── 2. Сеть ──────────────────────────────────────────────────────────
-        var n = x.Network?.Kind ?? "reading";
+        var netKind = x.Network?.Kind ?? "reading";
         // True only when a network reading exists and its name is non-empty, so a null or empty
         // name gets the "no name" wording.
         var hasName = x.Network?.Name is { Length: > 0 };
-        string sNetFound;
+        string netFound;
         // A missing network reading counts as "reading". Any kind other than the four known ones
         // falls to the "could not find out" text.
-        switch (n)
+        switch (netKind)
         {
             case "wifi":
-                sNetFound = hasName ? Lang.F("Wi‑Fi «{0}»", x.Network!.Name) : Lang.T("Wi‑Fi (имя узнать не удалось)");
+                netFound = hasName ? Lang.F("Wi‑Fi «{0}»", x.Network!.Name) : Lang.T("Wi‑Fi (имя узнать не удалось)");
                 break;
             case "cable":
-                sNetFound = hasName ? Lang.F("кабель ({0})", x.Network!.Name) : Lang.T("кабель");
+                netFound = hasName ? Lang.F("кабель ({0})", x.Network!.Name) : Lang.T("кабель");
                 break;
             case "none":
-                sNetFound = Lang.T("компьютер не в сети"); break;
+                netFound = Lang.T("компьютер не в сети"); break;
             case "reading":
-                sNetFound = Lang.T("проверяю…"); break;
+                netFound = Lang.T("проверяю…"); break;
             default:
-                sNetFound = Lang.T("узнать не удалось"); break;
+                netFound = Lang.T("узнать не удалось"); break;
         }
 
-        string sNetMeans;
-        switch (n)
+        string netMeans;
+        switch (netKind)
         {
-            case "wifi": sNetMeans = Lang.T("iPhone должен быть в этой же сети Wi‑Fi."); break;
-            case "cable": sNetMeans = Lang.T("Компьютер подключён к сети кабелем. iPhone должен быть в Wi‑Fi той же сети (того же роутера)."); break;
-            case "none": sNetMeans = Lang.T("Без сети iPhone не найдёт приёмник."); break;
-            case "reading": sNetMeans = ""; break;
-            default: sNetMeans = Lang.T("Windows не сообщила, к какой сети подключён компьютер. iPhone должен быть в той же сети, что и компьютер."); break;
+            case "wifi": netMeans = Lang.T("iPhone должен быть в этой же сети Wi‑Fi."); break;
+            case "cable": netMeans = Lang.T("Компьютер подключён к сети кабелем. iPhone должен быть в Wi‑Fi той же сети (того же роутера)."); break;
+            case "none": netMeans = Lang.T("Без сети iPhone не найдёт приёмник."); break;
+            case "reading": netMeans = ""; break;
+            default: netMeans = Lang.T("Windows не сообщила, к какой сети подключён компьютер. iPhone должен быть в той же сети, что и компьютер."); break;
         }
 
         // Only "none" is a network fault. Unknown kinds still pass, so a vague answer from Windows
         // does not hide the links after it.
-        var netBad = n == "none";
+        var netBad = netKind == "none";
         var netOk = !netBad;                                  // «reading» — тоже ok
         // CanFix starts off and is turned on only by the port check below.
         var netDo = netBad ? Lang.T("Подключите компьютер к той же сети Wi‑Fi, что и iPhone.") : string.Empty; var netFix = false;
         // The closing parenthesis is left off so listening details can be appended. For example, a
         // named Wi‑Fi gives "network ok (wifi, named", then ", listening 2", then ")" when the
         // link is built.
-        var netFinding = $"network {(netOk ? "ok" : "RED")} ({n}{((n == "wifi" || n == "cable") ? (hasName ? ", named" : ", no name") : string.Empty)}";
+        var netFinding = $"network {(netOk ? "ok" : "RED")} ({netKind}{((netKind == "wifi" || netKind == "cable") ? (hasName ? ", named" : ", no name") : string.Empty)}";
         // Port counts are read only while the receiver runs and a network reading exists, so a
         // stopped receiver never turns the network link red.
         if (x.ReceiverRuns)
@@ -128,9 +128,9 @@ internal static class Diagnostics
             // read. Zero turns the link red only after the receiver has run at least 8 seconds and
             // the network was otherwise ok. Before that, zero leaves the link unchanged.
             if (nf.Listening > 0)
-                sNetMeans += Lang.T(" Приёмник ждёт подключения телефона.");
+                netMeans += Lang.T(" Приёмник ждёт подключения телефона.");
             else if (nf.Listening < 0)
-                sNetMeans += Lang.T(" Проверить, ждёт ли приёмник телефон, не удалось.");
+                netMeans += Lang.T(" Проверить, ждёт ли приёмник телефон, не удалось.");
             // Портов нет уже какое-то время, но приёмник запущен долго: он открывает их
             // при запуске. Его перезапуск это вылечивает.
             else if (x.ReceiverRunsSeconds >= 8 && netOk)
@@ -138,10 +138,10 @@ internal static class Diagnostics
                 // Here the network itself is fine, so the link turns red to get the restart advice
                 // and the fix button.
                 netOk = false;
-                sNetFound = Lang.T("приёмник не ждёт телефон");
+                netFound = Lang.T("приёмник не ждёт телефон");
                 // Trim removes the leading space when the base note was empty, as it is while the
                 // network is still being read.
-                sNetMeans = (sNetMeans + Lang.T(" Приёмник запущен, но не открыл ни одного порта для телефона.")).Trim();
+                netMeans = (netMeans + Lang.T(" Приёмник запущен, но не открыл ни одного порта для телефона.")).Trim();
                 netDo = FixByRestart;
                 netFix = true;
                 // netOk was true to reach this branch, so the finding still starts with "network
@@ -152,7 +152,7 @@ internal static class Diagnostics
 
         // Trim strips the leading space left when a listening sentence was appended to an empty
         // note.
-        d[1] = new DiagLink(2, Lang.T("Сеть"), netOk, sNetFound, sNetMeans.Trim(), netDo, netFix, netFinding + ")");
+        d[1] = new DiagLink(2, Lang.T("Сеть"), netOk, netFound, netMeans.Trim(), netDo, netFix, netFinding + ")");
 
         // ── 3. iPhone подключён ──────────────────────────────────────────────
         if (x.Connections >= 1)
@@ -290,27 +290,28 @@ internal static class Diagnostics
 
         // Старшая ошибка в списке причин: появляется первой, а остальное — либо
         // следствие, либо проверить не с чего.
-        var count = 0;
-        // count becomes the Number of the first failed link, or 0 if all pass. If receiver (1) and
-        // video (4) both fail, count is 1. The loop that follows rewrites failed links from index
-        // max(count, 2) through 4. With count 1 or 2 that covers links 3 to 5, and with count 4
-        // only link 5. The network, Bluetooth and pointer links always keep their own advice.
+        var mainCause = 0;
+        // mainCause becomes the Number of the first failed link, or 0 if all pass. If receiver (1)
+        // and video (4) both fail, mainCause is 1. The loop that follows rewrites failed links from
+        // index max(mainCause, 2) through 4. With mainCause 1 or 2 that covers links 3 to 5, and
+        // with mainCause 4 only link 5. The network, Bluetooth and pointer links always keep their
+        // own advice.
         for (var i = 0; i < d.Length; i++)
-            if (!d[i].Ok) { count = d[i].Number; break; }
+            if (!d[i].Ok) { mainCause = d[i].Number; break; }
 
         // Ниже старшей ошибки — не ошибки, а проверки, которым сначала нужен этот пункт.
-        if (count >= 1 && count <= 4)
-            for (var i = Math.Max(count, 2); i < 5; i++)
+        if (mainCause >= 1 && mainCause <= 4)
+            for (var i = Math.Max(mainCause, 2); i < 5; i++)
                 if (!d[i].Ok)
                     d[i] = d[i] with
                     {
                         Note = "",
-                        Do = Lang.F("Сначала исправьте пункт {0}.", count),
+                        Do = Lang.F("Сначала исправьте пункт {0}.", mainCause),
                         CanFix = false
                     };
 
-        // Numbers are index + 1, so count - 1 finds the lead link itself.
-        var first = count == 0 ? null : d[count - 1];
+        // Numbers are index + 1, so mainCause - 1 finds the lead link itself.
+        var first = mainCause == 0 ? null : d[mainCause - 1];
         // With no lead, the summary says whether the pointer is still unknown or confirmed. With a
         // lead, an Unsure link is worded as a possible cause rather than the main one.
         var summary = first is null
@@ -318,10 +319,10 @@ internal static class Diagnostics
                 ? Lang.T("Неполадок не видно: картинка идёт, iPhone подключён по Bluetooth. Отвечает ли он на нажатия, покажет первое нажатие на картинку.")
                 : Lang.T("Всё в порядке: картинка идёт, телефон отвечает на нажатия."))
             : first.Unsure
-                ? Lang.F("Возможная причина — пункт {0}. {1}: {2}.", count, first.Name, first.Found)
-                : Lang.F("Главная причина — пункт {0}. {1}: {2}.", count, first.Name, first.Found);
+                ? Lang.F("Возможная причина — пункт {0}. {1}: {2}.", mainCause, first.Name, first.Found)
+                : Lang.F("Главная причина — пункт {0}. {1}: {2}.", mainCause, first.Name, first.Found);
         // Only the lead's CanFix counts. Demoted links had it cleared, and their fix would not
         // help before the lead is fixed anyway.
-        return new DiagResult(d, count, summary, first?.CanFix == true);
+        return new DiagResult(d, mainCause, summary, first?.CanFix == true);
     }
 }

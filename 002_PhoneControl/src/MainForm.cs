@@ -1281,17 +1281,17 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
             _panelBeside = (_panelWidenedBy > 0 && IsFree()) || PictureKeepsItsSize(client, columnWidth, panelWidth);
         }
         bool beside = _panelOpen && _panelBeside;
-        // column is the right edge of the column: the client's right edge, or the panel's left
+        // columnRight is the right edge of the column: the client's right edge, or the panel's left
         // edge when the panel is beside.
-        int column = client.Width - (beside ? panelWidth : 0);
-        _column.SetBounds(column - columnWidth, 0, columnWidth, client.Height);
-        _picture.SetBounds(0, 0, Math.Max(0, column - columnWidth), client.Height);
+        int columnRight = client.Width - (beside ? panelWidth : 0);
+        _column.SetBounds(columnRight - columnWidth, 0, columnWidth, client.Height);
+        _picture.SetBounds(0, 0, Math.Max(0, columnRight - columnWidth), client.Height);
         if (_panelOpen)
         {
             // Drawn over the picture, the panel keeps its width when there is room and ends at the
             // column's left edge, shrinking to the space left of the column in a narrow window.
-            int panelLeft = beside ? panelWidth : Math.Min(panelWidth, Math.Max(0, client.Width - columnWidth));
-            _sidePanel.SetBounds(beside ? column : client.Width - columnWidth - panelLeft, 0, panelLeft, client.Height);
+            int panelDrawnWidth = beside ? panelWidth : Math.Min(panelWidth, Math.Max(0, client.Width - columnWidth));
+            _sidePanel.SetBounds(beside ? columnRight : client.Width - columnWidth - panelDrawnWidth, 0, panelDrawnWidth, client.Height);
             if (beside is false)
             {
                 _sidePanel.BringToFront();
@@ -2125,8 +2125,8 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
     /// </summary>
     bool IsMine(nint window)
     {
-        Control render = Control.FromChildHandle(window);
-        return render is not null && (ReferenceEquals(render, this) || ReferenceEquals(render.FindForm(), this));
+        Control control = Control.FromChildHandle(window);
+        return control is not null && (ReferenceEquals(control, this) || ReferenceEquals(control.FindForm(), this));
     }
 
     /// <summary>
@@ -2178,10 +2178,10 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
                 // The high word of wParam is the signed wheel delta, 120 per notch; lParam holds
                 // screen coordinates as signed 16-bit values, negative on screens left of or above
                 // the main one.
-                short steps = (short)((m.WParam.ToInt64() >> 16) & 0xFFFF);
+                short delta = (short)((m.WParam.ToInt64() >> 16) & 0xFFFF);
                 long where = Native.WheelLParam(m.LParam.ToInt64());
                 Point onScreen = new Point((short)(where & 0xFFFF), (short)((where >> 16) & 0xFFFF));
-                return WheelTurned(onScreen, steps);
+                return WheelTurned(onScreen, delta);
             }
             default:
                 return false;
@@ -2208,10 +2208,10 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         }
         if (overPanel)
         {
-            Point now = _sidePanel.AutoScrollPosition;
+            Point scrolled = _sidePanel.AutoScrollPosition;
             // 60 pixels per notch at 96 DPI: scrolled to 200 with a delta of -120, the panel goes
             // to 260; the result never goes below 0.
-            _sidePanel.AutoScrollPosition = new Point(0, Math.Max(0, -now.Y - delta * Look.S(this, 60) / 120));
+            _sidePanel.AutoScrollPosition = new Point(0, Math.Max(0, -scrolled.Y - delta * Look.S(this, 60) / 120));
             return true;
         }
         return false;

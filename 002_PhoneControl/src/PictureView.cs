@@ -190,18 +190,18 @@ sealed class PictureView : Control
 
                 // A touch ends once the left button is up, even where the release never reached us; a
                 // taken mouse whose clip was lost is given back.
-                if (Quiet || Input is not { } drag)
+                if (Quiet || Input is not { } input)
                     return;
 
                 // Control.MouseButtons reads the buttons' current state, not an event, so a
                 // release that went to another window is still seen.
-                if (drag.Touching && (Control.MouseButtons & MouseButtons.Left) == 0)
-                    drag.EndTouch();
+                if (input.Touching && (Control.MouseButtons & MouseButtons.Left) == 0)
+                    input.EndTouch();
 
                 // Only a WindowsMouseKeeper reports a lost clip; with any other keeper a taken
                 // mouse is not released here.
-                if (drag.Captured && MouseKeeper is WindowsMouseKeeper windows && windows.ClipLost)
-                    drag.ReleaseMouse();
+                if (input.Captured && MouseKeeper is WindowsMouseKeeper windows && windows.ClipLost)
+                    input.ReleaseMouse();
             };
         _frameTimer.Start();
     }

@@ -21,7 +21,7 @@ internal sealed class PressWatch
     readonly List<long> _waiting = new();
     int _unanswered;
     long _firstUnansweredAt;
-    int _dismissedAt;
+    int _unansweredAtDismiss;
 
     bool _alive;
     /// <summary>
@@ -91,7 +91,7 @@ internal sealed class PressWatch
 
     public void Dismiss()
     {
-        lock (_gate) _dismissedAt = _unanswered;
+        lock (_gate) _unansweredAtDismiss = _unanswered;
     }
 
     // Nichts von dem, was vorher lief, gilt mehr. Die naechste Taste faengt von vorn an.
@@ -101,7 +101,7 @@ internal sealed class PressWatch
         {
             _waiting.Clear();
             _unanswered = 0;
-            _dismissedAt = 0;
+            _unansweredAtDismiss = 0;
             _alive = false;
             _nudgeWaiting = false;
             _nudgesAnswered = 0;
@@ -123,7 +123,7 @@ internal sealed class PressWatch
             if (stuck) _verdict = _alive ? PointerVerdict.Alive : PointerVerdict.Dead;
 
             return new PressState(_verdict, _unanswered, (int)Math.Min(age, int.MaxValue),
-                                  stuck && _unanswered - _dismissedAt >= CardPresses);
+                                  stuck && _unanswered - _unansweredAtDismiss >= CardPresses);
         }
     }
 
@@ -132,7 +132,7 @@ internal sealed class PressWatch
         _waiting.Clear();
         _nudgeWaiting = false;
         _unanswered = 0;
-        _dismissedAt = 0;
+        _unansweredAtDismiss = 0;
         _alive = false;
         _verdict = PointerVerdict.Answered;
     }

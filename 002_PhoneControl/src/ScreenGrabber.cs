@@ -214,13 +214,13 @@ public sealed class ScreenGrabber : IDisposable
         // Consecutive grabs with no non-black content; every 30th one switches the capture source.
         int blackStreak = 0;
         bool viaScreen = false;
-        int framesThisSecond = 0;
+        int changedFrames = 0;
         long fpsTick = 0;
         string? reported = null;
 
         // Counts connection checks, about one per second, with fewer than two connections; it goes
         // back to 0 as soon as the video channel is open.
-        int blackFrames = 0;
+        int checksWithoutVideo = 0;
         // Set when the quick check sees the video window during a wait; if the next full search
         // still finds nothing, quick checks pause for 2 s.
         bool sessionStarted = false;
@@ -269,7 +269,7 @@ public sealed class ScreenGrabber : IDisposable
 
                     _connections = connections;
                     // With counts 0, 1, 1, 2 this gives 1, 2, 3, then 0.
-                    blackFrames = connections >= 2 ? 0 : blackFrames + 1;
+                    checksWithoutVideo = connections >= 2 ? 0 : checksWithoutVideo + 1;
                     lastConnectionCheck = now;
 
                     // Stuck needs an open stream, state "ok" from the last pass, 20 s since the
@@ -308,7 +308,7 @@ public sealed class ScreenGrabber : IDisposable
 
                 // Three checks in a row without a video channel and no change for
                 // 3 s: the state says why there is no picture, and copying slows down.
-                string? secondGuess = blackFrames >= 3 && Environment.TickCount64 - Interlocked.Read(ref _lastChange) >= 3000
+                string? secondGuess = checksWithoutVideo >= 3 && Environment.TickCount64 - Interlocked.Read(ref _lastChange) >= 3000
                     ? (_connections == 0 ? "no-stream" : "no-video") : null;
                 // Even with viewers the loop then waits at least 250 ms, about four grabs per
                 // second.
@@ -432,7 +432,7 @@ public sealed class ScreenGrabber : IDisposable
                         Interlocked.Exchange(ref _lastChange, Environment.TickCount64);
                         // Only changed frames are counted, so _fps reports how often the picture
                         // changes.
-                        framesThisSecond += 1;
+                        changedFrames += 1;
                     }
 
                     // Also copied when there is no picture yet or the crop changed size.
@@ -468,9 +468,9 @@ public sealed class ScreenGrabber : IDisposable
             // Every 2 s: 30 changed frames over 2000 ms give 15.0.
             if (current - fpsTick >= 2000)
             {
-                Volatile.Write(ref _fps, framesThisSecond * 1000.0 / (current - fpsTick));
+                Volatile.Write(ref _fps, changedFrames * 1000.0 / (current - fpsTick));
                 fpsTick = current;
-                framesThisSecond = 0;
+                changedFrames = 0;
             }
 
             // While somebody is looking but no window is found yet, the video window

@@ -624,12 +624,12 @@ sealed class Row : Panel, IMeasured
         // items at 96 DPI gives cells of (200-12)/3 = 62 placed at x 0, 68 and 136.
         int cellWidth = (width - gap * (_items.Length - 1)) / _items.Length;
         // The row is a fixed 40 logical pixels high whatever the cells hold.
-        int top = this.S(40);
+        int height = this.S(40);
         for (int i = 0; i < _items.Length; i++)
         {
-            _items[i].SetBounds(i * (cellWidth + gap), 0, cellWidth, top);
+            _items[i].SetBounds(i * (cellWidth + gap), 0, cellWidth, height);
         }
-        return top;
+        return height;
     }
 }
 
