@@ -1188,7 +1188,7 @@ public sealed class HidLink : IAsyncDisposable
                 if (_pressed) await LiftAsync(peripheral, cancellation);
                 // Presses at the middle of the width, 200 units short of the 32767 maximum height.
                 await PressAtAsync(peripheral, 16383, 32567, cancellation);
-                var gripPt = ToPoints(0, HidReports.AbsoluteMax).Item2;
+                var gripPt = ToPoints(0, HidReports.AbsoluteMax).y;
                 // The goal is 40% of the screen height upwards: with aspect 2.17 the height is
                 // about 852.8 pt, so the drag travels about 341 pt.
                 var goalYPt = _estimateYPt - gripPt * 0.4;
@@ -1415,7 +1415,7 @@ public sealed class HidLink : IAsyncDisposable
             startYPt = _scrollBacklogPt;
         }
         // The full screen height in points, for example 852.8 with aspect 2.17.
-        var screenHeightPt = ToPoints(0, HidReports.AbsoluteMax).Item2;
+        var screenHeightPt = ToPoints(0, HidReports.AbsoluteMax).y;
 
         // Keep the grip where the drag has room to travel.
         var (_, gripHeightPt) = ToPoints(gripX, gripY);

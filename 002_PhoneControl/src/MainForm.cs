@@ -845,7 +845,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
             14);
         ShowProgramLanguage();
 
-        _footer = Named(Make.Text(Lang.F("Tapnaut iPhone {0} · работает только на этом компьютере", new object[] { version }), Look.Tiny, Look.Footer, ContentAlignment.TopLeft), "footer");
+        _footer = Named(Make.Text(Lang.F("Tapnaut iPhone {0} · работает только на этом компьютере", version), Look.Tiny, Look.Footer, ContentAlignment.TopLeft), "footer");
         _side.Add(_footer, 12);
 
         // Added in this order, so in Windows Forms the side panel lies above the column and the
@@ -2480,7 +2480,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         catch (Exception ex)
         {
             _log($"[uxplay] restart failed: {ex}");
-            failure = Lang.F("Не получилось перезапустить приёмник: {0}", new object[] { ex.Message });
+            failure = Lang.F("Не получилось перезапустить приёмник: {0}", ex.Message);
         }
         _restarting = false;
         // After success, only a picture newer than now counts as the new show; after failure
@@ -2745,8 +2745,8 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         Tip(_light, main == null
             ? result.Summary
             : (main.Unsure
-                  ? Lang.F("Возможная неполадка. {0}: {1}.", new object[] { main.Name, main.Found })
-                  : Lang.F("Неполадка. {0}: {1}.", new object[] { main.Name, main.Found }))
+                  ? Lang.F("Возможная неполадка. {0}: {1}.", main.Name, main.Found)
+                  : Lang.F("Неполадка. {0}: {1}.", main.Name, main.Found))
               + (main.Do.Length > 0 ? " " + main.Do : string.Empty)
               + Lang.T(" Нажмите на огонёк — откроется «Диагностика»."));
 
@@ -2809,14 +2809,14 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         // 59 s, 150 gives 2 min and 7300 gives 2 h.
         if (seconds < 60)
         {
-            return Lang.F("{0} с", new object[] { seconds });
+            return Lang.F("{0} с", seconds);
         }
         int minutes = seconds / 60;
         if (minutes >= 60)
         {
-            return Lang.F("{0} ч", new object[] { minutes / 60 });
+            return Lang.F("{0} ч", minutes / 60);
         }
-        return Lang.F("{0} мин", new object[] { minutes });
+        return Lang.F("{0} мин", minutes);
     }
 
     void ShowBluetoothState(HidStatus bluetooth)
@@ -3024,7 +3024,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         // bad.
         _screenLine.Dot = stuck ? Look.Warn : live ? Look.Good : streaming && !waiting ? Look.Warn : Look.Bad;
         string unchanged = screen.StaleSeconds >= 5
-            ? Lang.F(" (не менялась {0})", new object[] { FormatAge(screen.StaleSeconds) })
+            ? Lang.F(" (не менялась {0})", FormatAge(screen.StaleSeconds))
             : string.Empty;
         _screenLine.Value = restarting ? Lang.T("приёмник перезапускается…")
             : waiting ? Lang.T("нет")
@@ -3067,7 +3067,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
         _waitingNow = waiting;
 
         _picture.CardAge = stopped && !waiting
-            ? Lang.F("Картинка не обновляется уже {0}.", new object[] { FormatAge(screen.StaleSeconds) })
+            ? Lang.F("Картинка не обновляется уже {0}.", FormatAge(screen.StaleSeconds))
             : string.Empty;
         // With a stream, the card is the one over the picture, recomputed every pass; the rest of
         // the method builds the card shown instead of the picture.
@@ -3364,7 +3364,7 @@ sealed class MainForm : Form, IMessageFilter, IPhoneSurface
                 ["title"] = card.Title,
                 ["age"] = _picture.CardAge,
                 ["textHeight"] = _picture.CardTextHeight,
-                ["text"] = string.Join("\n", card.Lines.Select(cardLine => cardLine.Item2)),
+                ["text"] = string.Join("\n", card.Lines.Select(cardLine => cardLine.Text)),
                 ["startButton"] = card.StartButton,
                 ["restartButton"] = card.RestartButton,
                 ["okButton"] = card.OkButton,

@@ -475,7 +475,7 @@ public sealed class ScreenGrabber : IDisposable
 
             // While somebody is looking but no window is found yet, the video window
             // is looked for during the wait, so a new session is picked up quickly.
-            bool watchForWindow = window == IntPtr.Zero & hasViewers && _uxPlayRunning;
+            bool watchForWindow = window == IntPtr.Zero && hasViewers && _uxPlayRunning;
 
             // The deadline is counted from the start of the pass, so grabbing time counts toward
             // the period: a 20 ms pass with 66 ms sleeps about 46 ms.
