@@ -108,7 +108,8 @@ public sealed class RulesTests
         Assert.False(dead.Get(6000).CardDue);
         PressState state = dead.Get(7100);
         Assert.True(state.CardDue);
-        Assert.Equal(("the phone does not respond to taps", "pointer YELLOW (3 presses not answered)"), (Pointer(state).Found, Pointer(state).Log));
+        DiagLink pointer = Pointer(state);
+        Assert.Equal(("the phone does not respond to taps", "pointer YELLOW (3 presses not answered)"), (pointer.Found, pointer.Log));
         dead.Dismiss();
         Assert.False(dead.Get(7200).CardDue);
 
